@@ -632,7 +632,7 @@ namespace SysFrame
                             string[] plugins = strPlugins.Split(';');
                             for (int i = 0; i < plugins.Length; i++)
                             {
-                                AvailablePlugin p = global::Global.Plugins.AvailablePlugins.Find(plugins[i]);
+                                AvailablePlugin p = Global.Plugins.AvailablePlugins.Find(plugins[i]);
                                 if (p == null)
                                 {
                                     Logger.wirte(MsgType.Error, "没有找到插件" + plugins[i]);
@@ -932,12 +932,12 @@ namespace SysFrame
                 readUsername();
 
 
-                buttonLogin.BackgroundImage = global::Global.Plugins.SysResourceManager.GetObject("TradeImg_dl_btn") as Image;
-                buttonExit.BackgroundImage = global::Global.Plugins.SysResourceManager.GetObject("TradeImg_tc_btn") as Image;
-                btSetNetWork.BackgroundImage = global::Global.Plugins.SysResourceManager.GetObject("TradeImg_setBt") as Image;
-                btTestSpeed.BackgroundImage = global::Global.Plugins.SysResourceManager.GetObject("TradeImg_setBt") as Image;
+                buttonLogin.BackgroundImage = Global.Plugins.SysResourceManager.GetObject("TradeImg_dl_btn") as Image;
+                buttonExit.BackgroundImage = Global.Plugins.SysResourceManager.GetObject("TradeImg_tc_btn") as Image;
+                btSetNetWork.BackgroundImage = Global.Plugins.SysResourceManager.GetObject("TradeImg_setBt") as Image;
+                btTestSpeed.BackgroundImage = Global.Plugins.SysResourceManager.GetObject("TradeImg_setBt") as Image;
 
-                this.Icon = global::Global.Plugins.SystemIcon;
+                this.Icon = Global.Plugins.SystemIcon;
 
 
                 username.MaxLength = Tools.ObjToInt(htConfig["UsernameMaxLength"]);
@@ -1738,12 +1738,12 @@ namespace SysFrame
 
         private void pictureBoxClose_MouseEnter(object sender, EventArgs e)
         {
-            pictureBoxClose.Image = global::Global.Plugins.SysResourceManager.GetObject("TradeImg_dl_Close1") as Image;
+            pictureBoxClose.Image = Global.Plugins.SysResourceManager.GetObject("TradeImg_dl_Close1") as Image;
         }
 
         private void pictureBoxClose_MouseLeave(object sender, EventArgs e)
         {
-            pictureBoxClose.Image = global::Global.Plugins.SysResourceManager.GetObject("TradeImg_dl_Close") as Image;
+            pictureBoxClose.Image = Global.Plugins.SysResourceManager.GetObject("TradeImg_dl_Close") as Image;
         }
 
         #region 获取服务器1
