@@ -1,0 +1,206 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using SysFrame;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SysFrame.Tests
+{
+    /// <summary>
+    /// The program started as Program.Main starts it, on its own UI thread, from the output folder.
+    /// A watcher answers the dialogs it opens: message boxes by their text (OK unless a rule says
+    /// otherwise, each text kept in Messages), other forms by the rules a test gives.
+    /// </summary>
+    public sealed class App : IDisposable
+    {
+        private const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+        public readonly List<string> Messages = new List<string>();
+        private readonly List<KeyValuePair<Func<Form, bool>, Action<Form>>> rules = new List<KeyValuePair<Func<Form, bool>, Action<Form>>>();
+        private readonly HashSet<Form> answered = new HashSet<Form>();
+        private readonly Dictionary<string, string> savedFiles = new Dictionary<string, string>();
+        private readonly Dictionary<string, string> savedSystems = new Dictionary<string, string>();
+        private Thread ui, watcher;
+        private volatile bool running = true;
+
+        public static readonly string Folder = AppDomain.CurrentDomain.BaseDirectory;
+
+        public App()
+        {
+            Environment.CurrentDirectory = Folder;
+            foreach (string file in new[] { "SysFrame.config", "Plugins/TradePlugin.xml", "user.memory", "proxy.xml" })
+                savedFiles[file] = File.Exists(Path.Combine(Folder, file)) ? File.ReadAllText(Path.Combine(Folder, file)) : null;
+            Answer("确定要退出程序吗", DialogResult.OK);
+        }
+
+        /// <summary>Sets a key of the Systems section for this run; Dispose puts the old value back.</summary>
+        public App Set(string key, string value)
+        {
+            Hashtable systems = Global.Plugins.ConfigurationInfo.getSection("Systems");
+            if (!savedSystems.ContainsKey(key))
+                savedSystems[key] = (string)systems[key];
+            Global.Plugins.ConfigurationInfo.updateValue("Systems", key, value);
+            return this;
+        }
+
+        public App Start(params string[] args)
+        {
+            ui = new Thread(() => typeof(Global).Assembly.GetType("SysFrame.Program").GetMethod("Main", Any).Invoke(null, new object[] { args }));
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+            watcher = new Thread(Watch) { IsBackground = true };
+            watcher.Start();
+            return this;
+        }
+
+        /// <summary>Message boxes whose text contains <paramref name="text"/> are closed with <paramref name="result"/>.</summary>
+        public App Answer(string text, DialogResult result)
+        {
+            return When<Form>(f => MessageText(f) != null && MessageText(f).Contains(text), f => f.DialogResult = result);
+        }
+
+        /// <summary>Visible forms of type T that <paramref name="match"/> accepts get <paramref name="act"/>, once, on their own thread.</summary>
+        public App When<T>(Func<T, bool> match, Action<T> act) where T : Form
+        {
+            lock (rules)
+                rules.Insert(0, new KeyValuePair<Func<Form, bool>, Action<Form>>(f => f is T && match((T)f), f => act((T)f)));
+            return this;
+        }
+
+        public static string MessageText(Form form)
+        {
+            FieldInfo field = form.GetType().GetField("msgbox_text", Any);
+            return field == null ? null : (string)field.GetValue(form);
+        }
+
+        private void Watch()
+        {
+            while (running)
+            {
+                Thread.Sleep(100);
+                foreach (Form form in OpenForms())
+                {
+                    if (answered.Contains(form) || !form.IsHandleCreated || !form.Visible)
+                        continue;
+                    Action<Form> act = null;
+                    lock (rules)
+                        foreach (var rule in rules)
+                            if (rule.Key(form)) { act = rule.Value; break; }
+                    string text = MessageText(form);
+                    if (act == null && text == null)
+                        continue;
+                    answered.Add(form);
+                    if (text != null)
+                        lock (Messages) Messages.Add(text);
+                    if (act == null)
+                        act = f => f.DialogResult = DialogResult.OK;
+                    Thread.Sleep(300);
+                    try { form.BeginInvoke((MethodInvoker)(() => act(form))); } catch (Exception) { }
+                }
+            }
+        }
+
+        public static List<Form> OpenForms()
+        {
+            for (int i = 0; ; i++)
+            {
+                try { return new List<Form>(Application.OpenForms.Cast()); }
+                catch (InvalidOperationException) when (i < 10) { Thread.Sleep(10); }
+            }
+        }
+
+        public bool SawMessage(string text)
+        {
+            lock (Messages) return Messages.Exists(m => m.Contains(text));
+        }
+
+        public static void WaitUntil(Func<bool> condition, int timeoutMs = 20000)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (watch.ElapsedMilliseconds > timeoutMs)
+                    throw new TimeoutException("condition not met in " + timeoutMs + " ms");
+                Thread.Sleep(100);
+            }
+        }
+
+        /// <summary>Waits for a visible form of type T and gives it back.</summary>
+        public static T Wait<T>(Func<T, bool> match = null, int timeoutMs = 20000) where T : Form
+        {
+            T found = null;
+            WaitUntil(() => (found = (T)OpenForms().Find(f => f is T && f.Visible && (match == null || match((T)f)))) != null, timeoutMs);
+            return found;
+        }
+
+        /// <summary>Runs <paramref name="action"/> on the form's thread and gives back its result.</summary>
+        public static R On<R>(Control control, Func<R> action)
+        {
+            return (R)control.Invoke(action);
+        }
+
+        public static void On(Control control, Action action)
+        {
+            control.Invoke(action);
+        }
+
+        /// <summary>A field of the program's own object, by its name in the code.</summary>
+        public static T Get<T>(object target, string name)
+        {
+            return (T)target.GetType().GetField(name, Any).GetValue(target);
+        }
+
+        public static object Call(object target, string name, params object[] args)
+        {
+            foreach (MethodInfo method in target.GetType().GetMethods(Any))
+                if (method.Name == name && method.GetParameters().Length == args.Length)
+                    return method.Invoke(target, args);
+            throw new MissingMethodException(name);
+        }
+
+        /// <summary>Logs in from the login window as a user would: user, password, the captcha shown, 登录.</summary>
+        public static void Login(LoginForm login, string user, string password)
+        {
+            On(login, () =>
+            {
+                Get<TextBox>(login, "username").Text = user;
+                Get<TextBox>(login, "password").Text = password;
+                Get<TextBox>(login, "tbVerifyCode").Text = Get<string>(login, "randomCode");
+                Get<Button>(login, "buttonLogin").PerformClick();
+            });
+        }
+
+        public void Dispose()
+        {
+            foreach (Form form in OpenForms())
+            {
+                try { form.BeginInvoke((MethodInvoker)form.Close); } catch (Exception) { }
+            }
+            if (ui != null && !ui.Join(20000))
+                ui.Abort();
+            running = false;
+            foreach (var saved in savedSystems)
+                Global.Plugins.ConfigurationInfo.updateValue("Systems", saved.Key, saved.Value);
+            foreach (var saved in savedFiles)
+            {
+                string path = Path.Combine(Folder, saved.Key);
+                if (saved.Value == null) File.Delete(path);
+                else File.WriteAllText(path, saved.Value);
+            }
+        }
+    }
+
+    internal static class FormCollectionExtensions
+    {
+        public static IEnumerable<Form> Cast(this FormCollection forms)
+        {
+            foreach (Form form in forms)
+                yield return form;
+        }
+    }
+}
