@@ -171,7 +171,7 @@ namespace SysFrame
 		[DllImport("user32.dll ")]
 		public static extern int SystemParametersInfo(int uAction, int uParam, ref Rectangle rc, int fuWinIni);
 
-		public Frame(string[] args, IPlugin plugin)
+		public Frame(string[] args, IPlugin plugin) : this(args)
 		{
 			if (plugin != null)
 			{
@@ -186,7 +186,6 @@ namespace SysFrame
 					PassWord = Args[1];
 				}
 			}
-			InitializeComponent();
 		}
 
 		public void publicLogin()

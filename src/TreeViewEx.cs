@@ -47,7 +47,8 @@ namespace SysFrame
 
         protected override void OnDrawNode(DrawTreeNodeEventArgs e)
         {
-            if (!Enabled) 
+            // Mono paints a default-drawn node as a white box, so there every node is drawn here.
+            if (!Enabled || Type.GetType("Mono.Runtime") != null)
             {
                 // Nodes whose bounds have zero width or height are not drawn.
                 if (e.Node.Bounds.Width == 0 || e.Node.Bounds.Height == 0)
