@@ -1129,6 +1129,7 @@ namespace SysFrame
                             Application.Exit();
                         }
                     }
+                    return;
                 }
 
                 if (myPlugin.Name == "Trade")
@@ -1148,6 +1149,7 @@ namespace SysFrame
                                 Application.Exit();
                             }
                         }
+                        return;
                     }
                 }
             }
@@ -1188,6 +1190,7 @@ namespace SysFrame
                             Application.Exit();
                         }
                     }
+                    return;
                 }
             }
             #endregion
@@ -1225,6 +1228,7 @@ namespace SysFrame
                                 Application.Exit();
                             }
                         }
+                        return;
                     }
                 }
 

@@ -30,6 +30,17 @@ namespace TradePlugin
         public override string Text { get { return "服务器设置"; } }
         public override DisplayTypes DisplayType { get { return DisplayTypes.Dialogue; } }
 
+        /// <summary>The servers are set before logging in; a logged-in user is told to log out first.</summary>
+        public override Form GetForm(bool isLogin, ref string message)
+        {
+            if (isLogin)
+            {
+                message = "请注销后再设置服务器";
+                return null;
+            }
+            return base.GetForm(isLogin, ref message);
+        }
+
         protected override Form CreateForm()
         {
             XmlDocument doc = LoadConfig();
@@ -66,30 +77,11 @@ namespace TradePlugin
         }
     }
 
-    /// <summary>Agency (telephone) trading for members (IdentityType "1"), against the customers of the config.</summary>
+    /// <summary>Agency (telephone) trading for members (IdentityType "1"); the customer logs on through Trade.</summary>
     public class AgencyTrade : PluginBase
     {
         public override string Name { get { return "AgencyTrade"; } }
         public override string Text { get { return "电话下单"; } }
-
-        public override bool AgencyLogon(ref string message)
-        {
-            LogonInfo logonInfo = Host.SysLogonInfo;
-            foreach (XmlElement customer in LoadConfig().SelectNodes("Root/Customers/Customer"))
-            {
-                if (customer.GetAttribute("AgencyNo") != logonInfo.AgencyNo)
-                    continue;
-                if (customer.GetAttribute("PhonePassword") != logonInfo.AgencyPhonePassword)
-                {
-                    message = "登录失败！电话密码输入有误！";
-                    return false;
-                }
-                message = "登录成功";
-                return true;
-            }
-            message = "登录失败！客户账号不存在！";
-            return false;
-        }
 
         protected override Form CreateForm()
         {

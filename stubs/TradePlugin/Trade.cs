@@ -88,6 +88,26 @@ namespace TradePlugin
             }
         }
 
+        /// <summary>A member logs a customer on for telephone orders (the agency login dialog), against the customers of the config.</summary>
+        public override bool AgencyLogon(ref string message)
+        {
+            LogonInfo logonInfo = Host.SysLogonInfo;
+            foreach (XmlElement customer in LoadConfig().SelectNodes("Root/Customers/Customer"))
+            {
+                if (customer.GetAttribute("AgencyNo") != logonInfo.AgencyNo)
+                    continue;
+                if (customer.GetAttribute("PhonePassword") != logonInfo.AgencyPhonePassword)
+                {
+                    message = "登录失败！电话密码输入有误！";
+                    return false;
+                }
+                message = "登录成功";
+                return true;
+            }
+            message = "登录失败！客户账号不存在！";
+            return false;
+        }
+
         public override bool ChangePassword(string oldPassword, string newPassword, ref string message)
         {
             XmlDocument doc = LoadConfig();
