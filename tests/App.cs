@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -25,10 +26,18 @@ namespace SysFrame.Tests
         private readonly HashSet<Form> answered = new HashSet<Form>();
         private readonly Dictionary<string, string> savedFiles = new Dictionary<string, string>();
         private readonly Dictionary<string, string> savedSystems = new Dictionary<string, string>();
-        private Thread ui, watcher;
+        private Thread watcher;
         private volatile bool running = true;
 
         public static readonly string Folder = AppDomain.CurrentDomain.BaseDirectory;
+
+        /// <summary>Exceptions that reached the UI thread's message loop; Dispose fails the test on one.</summary>
+        private static readonly List<Exception> errors = new List<Exception>();
+
+        static App()
+        {
+            Application.ThreadException += (sender, e) => { lock (errors) errors.Add(e.Exception); };
+        }
 
         public App()
         {
@@ -48,14 +57,58 @@ namespace SysFrame.Tests
             return this;
         }
 
+        /// <summary>
+        /// Mono's WinForms posts BackgroundWorker and SynchronizationContext work to the first thread
+        /// that made a control, so every run of the program shares one UI thread.
+        /// </summary>
+        private static readonly BlockingCollection<string[]> starts = new BlockingCollection<string[]>();
+        private static readonly AutoResetEvent ended = new AutoResetEvent(false);
+        private static Thread ui;
+        private bool started;
+
         public App Start(params string[] args)
         {
-            ui = new Thread(() => typeof(Global).Assembly.GetType("SysFrame.Program").GetMethod("Main", Any).Invoke(null, new object[] { args }));
-            ui.SetApartmentState(ApartmentState.STA);
-            ui.Start();
-            watcher = new Thread(Watch) { IsBackground = true };
-            watcher.Start();
+            Stop();
+            if (ui == null)
+            {
+                ui = new Thread(() =>
+                {
+                    foreach (string[] startArgs in starts.GetConsumingEnumerable())
+                    {
+                        try { typeof(Global).Assembly.GetType("SysFrame.Program").GetMethod("Main", Any).Invoke(null, new object[] { startArgs }); }
+                        catch (Exception e) { lock (errors) errors.Add(e); }
+                        ended.Set();
+                    }
+                }) { IsBackground = true };
+                ui.SetApartmentState(ApartmentState.STA);
+                ui.Start();
+            }
+            starts.Add(args);
+            started = true;
+            if (watcher == null)
+            {
+                watcher = new Thread(Watch) { IsBackground = true };
+                watcher.Start();
+            }
             return this;
+        }
+
+        /// <summary>Ends the program as its user does (closing the main window, else every window) and waits for it.</summary>
+        public void Stop()
+        {
+            if (!started)
+                return;
+            started = false;
+            // Exit inside a modal loop would only end that loop: let the dialogs close first.
+            try { WaitUntil(() => !OpenForms().Exists(f => f.Visible && f.Modal), 5000); } catch (TimeoutException) { }
+            Form frame = OpenForms().Find(f => f is Frame && f.Visible);
+            Form main = OpenForms().Find(f => f.Visible && !f.Modal) ?? OpenForms().Find(f => f is LoginForm);
+            if (frame != null)
+                frame.BeginInvoke((MethodInvoker)frame.Close);
+            else if (main != null)
+                main.BeginInvoke((MethodInvoker)Application.Exit);
+            if (!ended.WaitOne(30000))
+                throw new TimeoutException("the program did not end");
         }
 
         /// <summary>Message boxes whose text contains <paramref name="text"/> are closed with <paramref name="result"/>.</summary>
@@ -100,7 +153,7 @@ namespace SysFrame.Tests
                     if (act == null)
                         act = f => f.DialogResult = DialogResult.OK;
                     Thread.Sleep(300);
-                    try { form.BeginInvoke((MethodInvoker)(() => act(form))); } catch (Exception) { }
+                    try { form.BeginInvoke((MethodInvoker)(() => { if (!form.IsDisposed) act(form); })); } catch (Exception) { }
                 }
             }
         }
@@ -117,6 +170,13 @@ namespace SysFrame.Tests
         public bool SawMessage(string text)
         {
             lock (Messages) return Messages.Exists(m => m.Contains(text));
+        }
+
+        /// <summary>Waits until a message box with that text was shown and answered.</summary>
+        public void WaitMessage(string text)
+        {
+            WaitUntil(() => SawMessage(text));
+            WaitUntil(() => !OpenForms().Exists(f => f.Visible && MessageText(f) != null));
         }
 
         public static void WaitUntil(Func<bool> condition, int timeoutMs = 20000)
@@ -175,14 +235,69 @@ namespace SysFrame.Tests
             });
         }
 
+        /// <summary>Queues <paramref name="action"/> on the form's thread without waiting (it may open a modal dialog).</summary>
+        public static void Post(Control control, Action action)
+        {
+            control.BeginInvoke((MethodInvoker)(() => action()));
+        }
+
+        /// <summary>From the start to the main window with the Trade form loaded.</summary>
+        public static Frame LoginAs(string user, string password)
+        {
+            Login(Wait<LoginForm>(), user, password);
+            Frame frame = Wait<Frame>();
+            WaitUntil(() => PluginForm(frame, "TMainForm") != null);
+            return frame;
+        }
+
+        /// <summary>The visible plugin form of that name in the main window's panels, or null.</summary>
+        public static Form PluginForm(Frame frame, string name)
+        {
+            return On(frame, () =>
+            {
+                SplitContainer split = Get<SplitContainer>(frame, "splitContainerForm");
+                foreach (Control panel in new Control[] { split.Panel1, split.Panel2 })
+                    foreach (Control control in panel.Controls)
+                        if (control is Form && control.Name == name && control.Visible)
+                            return (Form)control;
+                return null;
+            });
+        }
+
+        public static TreeNode Node(Frame frame, string name)
+        {
+            return On(frame, () => frame.treeView.Nodes.Find(name, true).Length > 0 ? frame.treeView.Nodes.Find(name, true)[0] : null);
+        }
+
+        /// <summary>A left click on the tree node, as the tree reports it.</summary>
+        public static void ClickNode(Frame frame, string name)
+        {
+            TreeNode node = Node(frame, name);
+            Post(frame, () => Call(frame, "treeView_NodeMouseClick", frame.treeView, new TreeNodeMouseClickEventArgs(node, MouseButtons.Left, 1, 0, 0)));
+        }
+
+        /// <summary>Clicks a button of a form by its text.</summary>
+        public static void ClickButton(Form form, string text)
+        {
+            Post(form, () => FindButton(form, text).PerformClick());
+        }
+
+        private static Button FindButton(Control parent, string text)
+        {
+            foreach (Control control in parent.Controls)
+            {
+                if (control is Button && control.Text == text)
+                    return (Button)control;
+                Button inner = FindButton(control, text);
+                if (inner != null)
+                    return inner;
+            }
+            return null;
+        }
+
         public void Dispose()
         {
-            foreach (Form form in OpenForms())
-            {
-                try { form.BeginInvoke((MethodInvoker)form.Close); } catch (Exception) { }
-            }
-            if (ui != null && !ui.Join(20000))
-                ui.Abort();
+            Stop();
             running = false;
             foreach (var saved in savedSystems)
                 Global.Plugins.ConfigurationInfo.updateValue("Systems", saved.Key, saved.Value);
@@ -191,6 +306,13 @@ namespace SysFrame.Tests
                 string path = Path.Combine(Folder, saved.Key);
                 if (saved.Value == null) File.Delete(path);
                 else File.WriteAllText(path, saved.Value);
+            }
+            lock (errors)
+            {
+                Exception first = errors.Count > 0 ? errors[0] : null;
+                errors.Clear();
+                if (first != null)
+                    throw new InvalidOperationException("the program's UI thread failed", first);
             }
         }
     }
