@@ -42,7 +42,7 @@ namespace SysFrame.Tests
         public App()
         {
             Environment.CurrentDirectory = Folder;
-            foreach (string file in new[] { "SysFrame.config", "Plugins/TradePlugin.xml", "user.memory", "proxy.xml" })
+            foreach (string file in new[] { "SysFrame.config", "Plugins/TradePlugin.xml", "user.memory", "proxy.xml", "CustomProperties.xml" })
                 savedFiles[file] = File.Exists(Path.Combine(Folder, file)) ? File.ReadAllText(Path.Combine(Folder, file)) : null;
             Answer("确定要退出程序吗", DialogResult.OK);
         }
@@ -99,16 +99,22 @@ namespace SysFrame.Tests
             if (!started)
                 return;
             started = false;
-            // Exit inside a modal loop would only end that loop: let the dialogs close first.
-            try { WaitUntil(() => !OpenForms().Exists(f => f.Visible && f.Modal), 5000); } catch (TimeoutException) { }
-            Form frame = OpenForms().Find(f => f is Frame && f.Visible);
-            Form main = OpenForms().Find(f => f.Visible && !f.Modal) ?? OpenForms().Find(f => f is LoginForm);
-            if (frame != null)
-                frame.BeginInvoke((MethodInvoker)frame.Close);
-            else if (main != null)
-                main.BeginInvoke((MethodInvoker)Application.Exit);
-            if (!ended.WaitOne(30000))
-                throw new TimeoutException("the program did not end");
+            for (int attempt = 0; attempt < 3; attempt++)
+            {
+                // Exit inside a modal loop would only end that loop: dialogs left open are cancelled first.
+                foreach (Form dialog in OpenForms().FindAll(f => f.Visible && f.Modal && !f.IsDisposed))
+                    try { dialog.BeginInvoke((MethodInvoker)(() => dialog.DialogResult = DialogResult.Cancel)); } catch (Exception) { }
+                try { WaitUntil(() => !OpenForms().Exists(f => f.Visible && f.Modal), 5000); } catch (TimeoutException) { }
+                Form frame = OpenForms().Find(f => f is Frame && f.Visible && !f.IsDisposed);
+                Form main = OpenForms().Find(f => f.Visible && !f.Modal && !f.IsDisposed) ?? OpenForms().Find(f => f is LoginForm && !f.IsDisposed);
+                if (frame != null)
+                    frame.BeginInvoke((MethodInvoker)frame.Close);
+                else if (main != null)
+                    main.BeginInvoke((MethodInvoker)Application.Exit);
+                if (ended.WaitOne(10000))
+                    return;
+            }
+            throw new TimeoutException("the program did not end");
         }
 
         /// <summary>Message boxes whose text contains <paramref name="text"/> are closed with <paramref name="result"/>.</summary>
@@ -231,8 +237,15 @@ namespace SysFrame.Tests
                 Get<TextBox>(login, "username").Text = user;
                 Get<TextBox>(login, "password").Text = password;
                 Get<TextBox>(login, "tbVerifyCode").Text = Get<string>(login, "randomCode");
-                Get<Button>(login, "buttonLogin").PerformClick();
             });
+            Click(Get<Button>(login, "buttonLogin"));
+        }
+
+        /// <summary>Clicks the button once a user could: when it is shown and enabled (no dialog above it).</summary>
+        public static void Click(Button button)
+        {
+            WaitUntil(() => On(button, () => button.CanSelect));
+            Post(button, button.PerformClick);
         }
 
         /// <summary>Queues <paramref name="action"/> on the form's thread without waiting (it may open a modal dialog).</summary>
@@ -279,7 +292,7 @@ namespace SysFrame.Tests
         /// <summary>Clicks a button of a form by its text.</summary>
         public static void ClickButton(Form form, string text)
         {
-            Post(form, () => FindButton(form, text).PerformClick());
+            Click(On(form, () => FindButton(form, text)));
         }
 
         private static Button FindButton(Control parent, string text)

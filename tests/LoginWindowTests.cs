@@ -33,7 +33,7 @@ namespace SysFrame.Tests
             }
         }
 
-        private static void Click(App app, LoginForm login, string user, string password, string code, string expected)
+        private static void TryLogin(App app, LoginForm login, string user, string password, string code, string expected)
         {
             On(login, () =>
             {
@@ -41,7 +41,7 @@ namespace SysFrame.Tests
                 Get<TextBox>(login, "password").Text = password;
                 Get<TextBox>(login, "tbVerifyCode").Text = code ?? Get<string>(login, "randomCode");
             });
-            Post(login, () => Get<Button>(login, "buttonLogin").PerformClick());
+            Click(Get<Button>(login, "buttonLogin"));
             app.WaitMessage(expected);
         }
 
@@ -51,18 +51,18 @@ namespace SysFrame.Tests
             using (App app = new App().Start())
             {
                 LoginForm login = Wait<LoginForm>();
-                Click(app, login, "", "abc12345", null, "请输入用户名！");
-                Click(app, login, "1001", "", null, "请输入密码！");
-                Click(app, login, "1001", "abc12345", "", "请输入验证码！");
+                TryLogin(app, login, "", "abc12345", null, "请输入用户名！");
+                TryLogin(app, login, "1001", "", null, "请输入密码！");
+                TryLogin(app, login, "1001", "abc12345", "", "请输入验证码！");
                 string code = Get<string>(login, "randomCode");
-                Click(app, login, "1001", "abc12345", code == "0000" ? "1111" : "0000", "验证码错误,请重新输入.");
+                TryLogin(app, login, "1001", "abc12345", code == "0000" ? "1111" : "0000", "验证码错误,请重新输入.");
                 WaitUntil(() => On(login, () => Get<TextBox>(login, "tbVerifyCode").Text == ""));
 
-                Click(app, login, "1001", "wrong", null, "登录失败！交易密码输入有误！");
+                TryLogin(app, login, "1001", "wrong", null, "登录失败！交易密码输入有误！");
                 WaitUntil(() => On(login, () => Get<TextBox>(login, "password").Text == "" && Get<TextBox>(login, "password").Enabled));
                 Assert.Equal("1001", On(login, () => Get<TextBox>(login, "username").Text));
 
-                Click(app, login, "9999", "abc12345", null, "登录失败！交易代码不存在！");
+                TryLogin(app, login, "9999", "abc12345", null, "登录失败！交易代码不存在！");
                 WaitUntil(() => On(login, () => Get<TextBox>(login, "username").Text == "" && Get<TextBox>(login, "username").Enabled));
                 Assert.Null(OpenForms().Find(f => f is Frame));
             }
@@ -182,7 +182,7 @@ namespace SysFrame.Tests
             using (App app = new App().Start())
             {
                 LoginForm login = Wait<LoginForm>();
-                Post(login, () => Get<Button>(login, "btSetNetWork").PerformClick());
+                Click(Get<Button>(login, "btSetNetWork"));
                 SetProxyServer dialog = Wait<SetProxyServer>();
                 On(dialog, () =>
                 {
@@ -192,7 +192,7 @@ namespace SysFrame.Tests
                 });
                 ClickButton(dialog, "确定");
                 WaitUntil(() => dialog.IsDisposed || !dialog.Visible);
-                Post(login, () => Get<Button>(login, "btSetNetWork").PerformClick());
+                Click(Get<Button>(login, "btSetNetWork"));
                 dialog = Wait<SetProxyServer>(d => d != dialog);
                 On(dialog, () =>
                 {
