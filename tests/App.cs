@@ -42,7 +42,7 @@ namespace SysFrame.Tests
         public App()
         {
             Environment.CurrentDirectory = Folder;
-            foreach (string file in new[] { "SysFrame.config", "Plugins/TradePlugin.xml", "user.memory", "proxy.xml", "CustomProperties.xml" })
+            foreach (string file in new[] { "SysFrame.config", "Plugins/TradePlugin.xml", "user.memory", "proxy.xml", "CustomProperties.xml", "agencyUser.memory" })
                 savedFiles[file] = File.Exists(Path.Combine(Folder, file)) ? File.ReadAllText(Path.Combine(Folder, file)) : null;
             Answer("确定要退出程序吗", DialogResult.OK);
         }

@@ -314,10 +314,11 @@ namespace SysFrame.Tests
             string icon = Path.Combine(Folder, "custom-test.ico");
             using (FileStream file = File.Create(icon))
                 ((Icon)Global.Plugins.PMESResourceManager.GetObject("Main.ico")).Save(file);
-            File.WriteAllText(Path.Combine(Folder, "CustomProperties.xml"),
-                "<Custom><ImagePath>none.jpg</ImagePath><IconPath>" + icon + "</IconPath><Title>测试终端</Title><Version>9.9.9.9</Version></Custom>");
-            using (App app = new App().Set("ColorR", "10").Set("ColorG", "20").Set("ColorB", "30").Start())
+            using (App app = new App())
             {
+                File.WriteAllText(Path.Combine(Folder, "CustomProperties.xml"),
+                    "<Custom><ImagePath>none.jpg</ImagePath><IconPath>" + icon + "</IconPath><Title>测试终端</Title><Version>9.9.9.9</Version></Custom>");
+                app.Set("ColorR", "10").Set("ColorG", "20").Set("ColorB", "30").Start();
                 Frame frame = LoginAs("1001", "abc12345");
                 On(frame, () =>
                 {
