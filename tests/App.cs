@@ -182,7 +182,13 @@ namespace SysFrame.Tests
         public void WaitMessage(string text)
         {
             WaitUntil(() => SawMessage(text));
-            WaitUntil(() => !OpenForms().Exists(f => f.Visible && MessageText(f) != null));
+            // The box is gone and its modal loop has ended once the windows it disabled (all but a
+            // dialog still open beneath it) are enabled again.
+            WaitUntil(() =>
+            {
+                List<Form> shown = OpenForms().FindAll(f => f.Visible);
+                return !shown.Exists(f => MessageText(f) != null) && (shown.TrueForAll(f => f.Enabled) || shown.Exists(f => f.Modal && f.Enabled));
+            });
         }
 
         public static void WaitUntil(Func<bool> condition, int timeoutMs = 20000)

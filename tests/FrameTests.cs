@@ -241,7 +241,8 @@ namespace SysFrame.Tests
                 app.Answer("确定要退出程序吗？", DialogResult.OK);
                 Post(frame, exit.PerformClick);
                 WaitUntil(() => frame.IsDisposed);
-                Assert.Equal(0, Global.Plugins.AvailablePlugins.Count);
+                Assert.Equal(2, app.Messages.FindAll(m => m == "确定要退出程序吗？").Count);
+                Assert.Empty(Global.Plugins.AvailablePlugins);
             }
         }
 

@@ -145,6 +145,7 @@ namespace SysFrame.Tests
         public void SpeedTestRatesServersAndTheChosenOneIsWrittenBack()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 18801);
+            listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             listener.Start();
             try
             {

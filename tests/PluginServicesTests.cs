@@ -26,7 +26,7 @@ namespace SysFrame.Tests
                 Assert.Same(trade, Global.Plugins.AvailablePlugins.Find("Trade").Instance);
 
                 Global.Plugins.ClosePlugins();
-                Assert.Equal(0, Global.Plugins.AvailablePlugins.Count);
+                Assert.Empty(Global.Plugins.AvailablePlugins);
             }
         }
 
