@@ -228,9 +228,10 @@ namespace SysFrame.Tests
                 Frame frame = LoginAs("1001", "abc12345");
                 ToolStripMenuItem open = Get<ToolStripMenuItem>(frame, "OPenToolStripMenuItem");
                 ToolStripMenuItem exit = Get<ToolStripMenuItem>(frame, "ExitToolStripMenuItem");
-                On(frame, () => frame.WindowState = FormWindowState.Minimized);
+                ClickButton(PluginForm(frame, "TMainForm"), "新消息");
+                WaitUntil(() => On(frame, () => Node(frame, "message").Text) == "公告消息(有新消息)");
                 On(frame, () => open.PerformClick());
-                Assert.Equal(FormWindowState.Normal, On(frame, () => frame.WindowState));
+                WaitUntil(() => PluginForm(frame, "MessageForm") != null && On(frame, () => Node(frame, "message").Text) == "公告消息");
 
                 app.Answer("确定要退出程序吗？", DialogResult.Cancel);
                 Post(frame, exit.PerformClick);
