@@ -109,24 +109,9 @@ namespace SysFrame
                 return "两次输入的新密码不一致！";
             if (strict && newPassword.Length < 8)
                 return "新密码长度不够，请修改密码为8位以上，以数字和字母组合的密码！";
-            if (strict && (IsAll(newPassword, char.IsDigit) || IsAll(newPassword, IsLetter)))
+            if (strict && (LoginForm.IsNumeric(newPassword) || LoginForm.IsAlphabet(newPassword)))
                 return "新密码过于简单，请修改密码为8位以上，以数字和字母组合的密码！";
             return null;
-        }
-
-        private static bool IsLetter(char c)
-        {
-            return (c >= 'a' && c <= 'z') || (c >= 'A' && c <= 'Z');
-        }
-
-        private static bool IsAll(string str, Predicate<char> test)
-        {
-            foreach (char c in str)
-            {
-                if (!test(c))
-                    return false;
-            }
-            return true;
         }
 
         private void btOK_Click(object sender, EventArgs e)

@@ -1286,7 +1286,7 @@ namespace SysFrame
         #region 检测密码和用户名的正确性
 
         //判断密码是否全部为数字
-        private static bool IsNumeric(string str)
+        internal static bool IsNumeric(string str)
         {
             try
             {
@@ -1315,7 +1315,7 @@ namespace SysFrame
         }
 
         //判断密码是否全部为字母
-        private static bool IsAlphabet(string str)
+        internal static bool IsAlphabet(string str)
         {
             try
             {
