@@ -31,6 +31,7 @@ namespace SysFrame
             this.tbCommit.ReadOnly = true;
             this.tbCommit.ScrollBars = System.Windows.Forms.ScrollBars.Vertical;
             this.tbCommit.Size = new System.Drawing.Size(460, 260);
+            this.tbCommit.TabStop = false;
             this.tbCommit.Text = "风险揭示书\r\n\r\n贵金属交易存在价格波动风险，您可能损失全部保证金。请您在交易前仔细阅读交易规则，" +
                 "充分了解交易风险，根据自身的经济实力和风险承受能力审慎决定是否参与交易。\r\n\r\n" +
                 "点击“同意”表示您已阅读并接受上述内容；点击“不同意”将退出登录。";
