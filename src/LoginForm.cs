@@ -1118,6 +1118,8 @@ namespace SysFrame
                 this.Invoke(cb2);
                 if (!commitAgree)
                 {
+                    updatePic();
+                    Invoke(enableControls, true, "");
                     DialogResult = DialogResult.No;
 
                     Process[] processes = Process.GetProcessesByName("SysFrame");
@@ -1138,6 +1140,8 @@ namespace SysFrame
                     this.Invoke(cb3);
                     if (!balanceAgree)
                     {
+                        updatePic();
+                        Invoke(enableControls, true, "");
                         DialogResult = DialogResult.No;
 
                         Process[] processes = Process.GetProcessesByName("SysFrame");
@@ -1179,6 +1183,8 @@ namespace SysFrame
                 {
                     MessageBox.Show("对不起您没有修改密码，系统注销", "无法连接", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     myPlugin.Dispose();
+                    updatePic();
+                    Invoke(enableControls, true, "");
                     DialogResult = DialogResult.No;
 
                     Process[] processes = Process.GetProcessesByName("SysFrame");
@@ -1200,9 +1206,9 @@ namespace SysFrame
 
             if (IsModify)
             {
-                if (password.Text.Trim().Length < 8 || IsNumeric(password.Text) || IsAlphabet(password.Text))
+                if (Global.Plugins.SysLogonInfo.Password.Trim().Length < 8 || IsNumeric(Global.Plugins.SysLogonInfo.Password) || IsAlphabet(Global.Plugins.SysLogonInfo.Password))
                 {
-                    if (password.Text.Trim().Length < 8)
+                    if (Global.Plugins.SysLogonInfo.Password.Trim().Length < 8)
                     {
                         MessageBox.Show("您的密码长度不够，为了您的交易安全，请修改密码为8位以上，以数字和字母组合的密码！", "温馨提示", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     }
@@ -1217,6 +1223,8 @@ namespace SysFrame
                         MessageBox.Show("对不起您没有修改密码，系统注销", "无法连接", MessageBoxButtons.OK, MessageBoxIcon.Error);
 
                         myPlugin.Dispose();
+                        updatePic();
+                        Invoke(enableControls, true, "");
                         DialogResult = DialogResult.No;
 
                         Process[] processes = Process.GetProcessesByName("SysFrame");
@@ -1355,6 +1363,7 @@ namespace SysFrame
         {
             try
             {
+                commitAgree = true;
                 bool IsDisplayCommit = Tools.StrToBool((string)htConfig["IsDisplayCommit"], false);
                 bool FirstLogon = Tools.StrToBool((string)htConfig["FirstLogon"], true);
                 string Time = (string)htConfig["IsDisplayCommitday"];
@@ -1389,6 +1398,7 @@ namespace SysFrame
         {
             try
             {
+                balanceAgree = true;
                 bool IsDisplayBalance = Tools.StrToBool((string)htConfig["IsDisplayBalance"], false);
                 if (IsDisplayBalance)
                 {
@@ -1514,11 +1524,12 @@ namespace SysFrame
                     }
                     FileStream fs = new FileStream(agencyUserNameFile, FileMode.Open);
                     BinaryReader br = new BinaryReader(fs, System.Text.Encoding.BigEndianUnicode);
+                    bool protect = userProtect.Checked;
 
                     try
                     {
                         userMemory.Checked = br.ReadBoolean();
-                        userProtect.Checked = br.ReadBoolean();
+                        protect = br.ReadBoolean();
                         username.Text = decode(br.ReadString());
                     }
                     catch
@@ -1528,6 +1539,7 @@ namespace SysFrame
                     t_name = username.Text.Trim();
                     br.Close();
                     fs.Close();
+                    userProtect.Checked = protect;
                 }
                 else
                 {
@@ -1538,10 +1550,11 @@ namespace SysFrame
 
                     FileStream fs = new FileStream(userNameFile, FileMode.Open);
                     BinaryReader br = new BinaryReader(fs, System.Text.Encoding.BigEndianUnicode);
+                    bool protect = userProtect.Checked;
                     try
                     {
                         userMemory.Checked = br.ReadBoolean();
-                        userProtect.Checked = br.ReadBoolean();
+                        protect = br.ReadBoolean();
                         username.Text = decode(br.ReadString());
                     }
                     catch
@@ -1551,6 +1564,7 @@ namespace SysFrame
                     t_name = username.Text.Trim();
                     br.Close();
                     fs.Close();
+                    userProtect.Checked = protect;
                 }
             }
             catch (Exception ex)

@@ -79,7 +79,12 @@ namespace SysFrame.Tests
                 Assert.Equal("1001欢迎您", On(frame, () => Node(frame, "userFunction").Text));
                 Assert.Equal("银行转账", On(frame, () => Node(frame, "bank").Text));
                 Assert.Null(Node(frame, "agency"));
-                Assert.Equal("加载完成", On(frame, () => Get<Control>(frame, "ProgressCtrl").Controls[1].Text));
+                Control progress = On(frame, () => Get<Control>(frame, "ProgressCtrl").Controls[1]);
+                On(frame, () =>
+                {
+                    Assert.Equal("加载完成", progress.Text);
+                    Assert.True(progress.Height >= progress.PreferredSize.Height);
+                });
                 ToolsLibrary.Notifier.TaskbarNotifier popup = Wait<ToolsLibrary.Notifier.TaskbarNotifier>();
                 Assert.Equal("127.0.0.1", Global.Plugins.SysLogonInfo.LastIP);
                 Assert.Contains("登录返回信息：True", File.ReadAllText(MELNOTOR.Log.Logger.FileName));
@@ -105,14 +110,17 @@ namespace SysFrame.Tests
                     Assert.True(reader.ReadBoolean());
                     Assert.Equal("=:87", reader.ReadString());
                 }
-                app.Start();
-                login = Wait<LoginForm>();
-                On(login, () =>
+                for (int start = 0; start < 2; start++)
                 {
-                    Assert.Equal("1001", Get<TextBox>(login, "username").Text);
-                    Assert.True(Get<CheckBox>(login, "userProtect").Checked);
-                    Assert.Equal('#', Get<TextBox>(login, "username").PasswordChar);
-                });
+                    app.Start();
+                    login = Wait<LoginForm>();
+                    On(login, () =>
+                    {
+                        Assert.Equal("1001", Get<TextBox>(login, "username").Text);
+                        Assert.True(Get<CheckBox>(login, "userProtect").Checked);
+                        Assert.Equal('#', Get<TextBox>(login, "username").PasswordChar);
+                    });
+                }
             }
         }
 
@@ -207,13 +215,14 @@ namespace SysFrame.Tests
         [Fact]
         public void TwoEncryptedArgumentsLogInWithoutTyping()
         {
-            using (App app = new App().Start(EncryptDESString.EncryptDES("1001", "encodeid"), EncryptDESString.EncryptDES("abc12345", "encodepw")))
+            using (App app = new App().Set("IsModifyPassword", "true").Start(EncryptDESString.EncryptDES("1001", "encodeid"), EncryptDESString.EncryptDES("abc12345", "encodepw")))
             {
                 Frame frame = Wait<Frame>();
                 WaitUntil(() => PluginForm(frame, "TMainForm") != null);
                 Assert.True(frame.isLogin);
                 Assert.Equal("1001", Global.Plugins.SysLogonInfo.TraderID);
                 Assert.False(On(frame, () => OpenForms().Find(f => f is LoginForm).Visible));
+                Assert.False(app.SawMessage("您的密码"));
             }
         }
 

@@ -9,10 +9,14 @@ namespace SysFrame.Tests
 {
     public class LogonDialogsTests
     {
+        /// <summary>No main window, and the start window is given back as after a failed login.</summary>
         private static void AssertLoginEnded(App app)
         {
             Thread.Sleep(1500);
             Assert.Null(OpenForms().Find(f => f is Frame));
+            LoginForm login = Wait<LoginForm>();
+            WaitUntil(() => On(login, () => Get<TextBox>(login, "username").Enabled && Get<Control>(login, "pictureBoxClose").Visible
+                && !Get<Control>(login, "loadingCircle1").Visible));
         }
 
         [Fact]
@@ -32,17 +36,19 @@ namespace SysFrame.Tests
         }
 
         [Fact]
-        public void RefusingTheAgreementEndsTheLogin()
+        public void RefusingTheAgreementEndsTheLoginAndAgreeingOnTheNextTryLogsIn()
         {
-            bool shown = false;
+            int shown = 0;
             using (App app = new App().Set("IsDisplayCommit", "true").Set("FirstLogon", "true").Set("IsDisplayCommitday", ""))
             {
-                app.When<CommitForm>(f => true, f => { shown = true; Post(f, ((Button)f.Controls.Find("btRefuse", false)[0]).PerformClick); });
+                app.When<CommitForm>(f => true, f => { shown++; Post(f, ((Button)f.Controls.Find(shown == 1 ? "btRefuse" : "btAgree", false)[0]).PerformClick); });
                 app.Start();
                 Login(Wait<LoginForm>(), "1001", "abc12345");
-                WaitUntil(() => shown);
+                WaitUntil(() => shown == 1);
                 AssertLoginEnded(app);
                 Assert.Equal("", Global.Plugins.ConfigurationInfo.getSection("Systems")["IsDisplayCommitday"]);
+                LoginAs("1001", "abc12345");
+                Assert.Equal(2, shown);
             }
         }
 
