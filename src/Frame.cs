@@ -433,7 +433,7 @@ namespace SysFrame
 				}
 				else
 				{
-					Global.cProperties.ImagePath = AppDomain.CurrentDomain.BaseDirectory + "Custom\\Main.jpg";
+					Global.cProperties.ImagePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Custom", "Main.jpg");
 					Global.cProperties.IconPath = AppDomain.CurrentDomain.BaseDirectory + "Custom\\logo.ico";
 					Global.cProperties.Title = "贵金属交易系统交易软件";
 					Global.cProperties.Version = "2.0.0.0";
@@ -836,6 +836,7 @@ namespace SysFrame
 						}
 						else if (!list[0].Name.Equals("AgencyTrade") && isAgencyLogin)
 						{
+							AfterSelect = false;
 							return;
 						}
 						for (int i = 0; i < list.Count; i++)

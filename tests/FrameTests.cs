@@ -1,6 +1,7 @@
 using System;
 using System.CodeDom.Compiler;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
@@ -157,8 +158,28 @@ namespace SysFrame.Tests
                 Click(Get<Button>(dialog, "buttonLogin"));
                 WaitUntil(() => frame.isAgencyLogin && PluginForm(frame, "TMainForm") != null && PluginForm(frame, "TMainForm").Text == "电话下单");
 
-                app.Answer("您确定要离开电话下单并注销当前客户吗？", DialogResult.OK);
+                // Cancel keeps the customer, and the tree answers again once the agency form logs the customer out.
+                app.Answer("您确定要离开电话下单并注销当前客户吗？", DialogResult.Cancel);
                 TreeNode trade = Node(frame, "timebargin");
+                Post(frame, () => Call(frame, "treeView_AfterSelect", frame.treeView, new TreeViewEventArgs(trade, TreeViewAction.ByMouse)));
+                app.WaitMessage("您确定要离开电话下单并注销当前客户吗？");
+                ClickNode(frame, "timebargin");
+                ClickButton(PluginForm(frame, "TMainForm"), "注销客户");
+                WaitUntil(() => !frame.isAgencyLogin);
+                ClickNode(frame, "timebargin");
+                WaitUntil(() => PluginForm(frame, "TMainForm") != null && PluginForm(frame, "TMainForm").Text == "网上交易");
+
+                ClickNode(frame, "agency");
+                dialog = Wait<LoginForm>(l => l.Modal);
+                On(dialog, () =>
+                {
+                    Get<TextBox>(dialog, "username").Text = "3001";
+                    Get<TextBox>(dialog, "password").Text = "888888";
+                });
+                Click(Get<Button>(dialog, "buttonLogin"));
+                WaitUntil(() => frame.isAgencyLogin);
+                app.Answer("您确定要离开电话下单并注销当前客户吗？", DialogResult.OK);
+                lock (app.Messages) app.Messages.Clear();
                 Post(frame, () => Call(frame, "treeView_AfterSelect", frame.treeView, new TreeViewEventArgs(trade, TreeViewAction.ByMouse)));
                 app.WaitMessage("您确定要离开电话下单并注销当前客户吗？");
                 WaitUntil(() => !frame.isAgencyLogin);
@@ -311,7 +332,7 @@ namespace SysFrame.Tests
         }
 
         [Fact]
-        public void TitleIconAndTreeColourComeFromTheFiles()
+        public void TitleIconBackgroundAndTreeColourComeFromTheFiles()
         {
             string icon = Path.Combine(Folder, "custom-test.ico");
             using (FileStream file = File.Create(icon))
@@ -331,6 +352,18 @@ namespace SysFrame.Tests
                 Assert.Equal("2.1", Global.Plugins.SystamVersion);
             }
             File.Delete(icon);
+
+            // Without CustomProperties.xml the background is Custom/Main.jpg beside the program.
+            string custom = Path.Combine(Folder, "Custom");
+            Directory.CreateDirectory(custom);
+            using (Bitmap picture = new Bitmap(37, 23))
+                picture.Save(Path.Combine(custom, "Main.jpg"), ImageFormat.Jpeg);
+            using (App app = new App().Start())
+            {
+                Frame frame = LoginAs("1001", "abc12345");
+                Assert.Equal(new Size(37, 23), On(frame, () => Split(frame).Panel1.BackgroundImage.Size));
+            }
+            Directory.Delete(custom, true);
         }
 
         [Fact]

@@ -6,7 +6,7 @@ namespace TradePlugin
 {
     public class ProgressControl : UserControl
     {
-        private readonly Label label = new Label { Dock = DockStyle.Top, Height = 16 };
+        private readonly Label label = new Label { Dock = DockStyle.Top, AutoSize = true };
         private readonly ProgressBar bar = new ProgressBar { Dock = DockStyle.Fill };
 
         public ProgressControl()
