@@ -146,12 +146,7 @@ namespace SysFrame.Tests
                 ClickNode(frame, "agency");
                 LoginForm dialog = Wait<LoginForm>(l => l.Modal);
                 Assert.Equal("客户账号", On(dialog, () => Get<Label>(dialog, "labUsername").Text));
-                On(dialog, () =>
-                {
-                    Get<TextBox>(dialog, "username").Text = "3001";
-                    Get<TextBox>(dialog, "password").Text = "000000";
-                });
-                Click(Get<Button>(dialog, "buttonLogin"));
+                Login(dialog, "3001", "000000");
                 app.WaitMessage("登录失败！电话密码输入有误！");
                 WaitUntil(() => On(dialog, () => Get<TextBox>(dialog, "password").Enabled));
                 On(dialog, () => Get<TextBox>(dialog, "password").Text = "888888");
@@ -170,13 +165,7 @@ namespace SysFrame.Tests
                 WaitUntil(() => PluginForm(frame, "TMainForm") != null && PluginForm(frame, "TMainForm").Text == "网上交易");
 
                 ClickNode(frame, "agency");
-                dialog = Wait<LoginForm>(l => l.Modal);
-                On(dialog, () =>
-                {
-                    Get<TextBox>(dialog, "username").Text = "3001";
-                    Get<TextBox>(dialog, "password").Text = "888888";
-                });
-                Click(Get<Button>(dialog, "buttonLogin"));
+                Login(Wait<LoginForm>(l => l.Modal), "3001", "888888");
                 WaitUntil(() => frame.isAgencyLogin);
                 app.Answer("您确定要离开电话下单并注销当前客户吗？", DialogResult.OK);
                 lock (app.Messages) app.Messages.Clear();
