@@ -1178,7 +1178,7 @@ namespace SysFrame
                 MessageBox.Show("您还未修改原始密码，为了您的交易安全，请及时修改！", "温馨提示", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
                 ChangePW cpw = new ChangePW(myPlugin, Tools.StrToBool((string)htConfig["ForceChangePassword"], false));
-                cpw.ShowDialog();
+                this.Invoke(new MethodInvoker(() => cpw.ShowDialog()));
                 if (cpw.DialogResult == DialogResult.No)//取消登录
                 {
                     MessageBox.Show("对不起您没有修改密码，系统注销", "无法连接", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -1217,7 +1217,7 @@ namespace SysFrame
                         MessageBox.Show("您的密码过于简单，为了您的交易安全，请修改密码为8位以上，以数字和字母组合的密码！", "温馨提示", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     }
                     ChangePW cpw = new ChangePW(myPlugin, IsModify);
-                    cpw.ShowDialog();
+                    this.Invoke(new MethodInvoker(() => cpw.ShowDialog()));
                     if (cpw.DialogResult == DialogResult.No)//取消登录
                     {
                         MessageBox.Show("对不起您没有修改密码，系统注销", "无法连接", MessageBoxButtons.OK, MessageBoxIcon.Error);

@@ -64,6 +64,7 @@ namespace SysFrame.Tests
         private static readonly BlockingCollection<string[]> starts = new BlockingCollection<string[]>();
         private static readonly AutoResetEvent ended = new AutoResetEvent(false);
         private static Thread ui;
+        private static volatile int runs;
         private bool started;
 
         public App Start(params string[] args)
@@ -75,6 +76,7 @@ namespace SysFrame.Tests
                 {
                     foreach (string[] startArgs in starts.GetConsumingEnumerable())
                     {
+                        runs++;
                         try { typeof(Global).Assembly.GetType("SysFrame.Program").GetMethod("Main", Any).Invoke(null, new object[] { startArgs }); }
                         catch (Exception e) { lock (errors) errors.Add(e); }
                         ended.Set();
@@ -105,12 +107,18 @@ namespace SysFrame.Tests
                 foreach (Form dialog in OpenForms().FindAll(f => f.Visible && f.Modal && !f.IsDisposed))
                     try { dialog.BeginInvoke((MethodInvoker)(() => dialog.DialogResult = DialogResult.Cancel)); } catch (Exception) { }
                 try { WaitUntil(() => !OpenForms().Exists(f => f.Visible && f.Modal), 5000); } catch (TimeoutException) { }
+                // A run that ends by itself meanwhile leaves what is posted here in the thread's queue: the next run skips it.
+                int run = runs;
                 Form frame = OpenForms().Find(f => f is Frame && f.Visible && !f.IsDisposed);
                 Form main = OpenForms().Find(f => f.Visible && !f.Modal && !f.IsDisposed) ?? OpenForms().Find(f => f is LoginForm && !f.IsDisposed);
-                if (frame != null)
-                    frame.BeginInvoke((MethodInvoker)frame.Close);
-                else if (main != null)
-                    main.BeginInvoke((MethodInvoker)Application.Exit);
+                try
+                {
+                    if (frame != null)
+                        frame.BeginInvoke((MethodInvoker)(() => { if (runs == run && !frame.IsDisposed) frame.Close(); }));
+                    else if (main != null)
+                        main.BeginInvoke((MethodInvoker)(() => { if (runs == run) Application.Exit(); }));
+                }
+                catch (InvalidOperationException) { }
                 if (ended.WaitOne(10000))
                     return;
             }

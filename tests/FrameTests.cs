@@ -252,7 +252,7 @@ namespace SysFrame.Tests
                 app.Answer("确定要退出程序吗？", DialogResult.OK);
                 Post(frame, exit.PerformClick);
                 WaitUntil(() => frame.IsDisposed);
-                Assert.Equal(2, app.Messages.FindAll(m => m == "确定要退出程序吗？").Count);
+                Assert.Equal(new[] { "确定要退出程序吗？", "确定要退出程序吗？" }, app.Messages);
                 Assert.Empty(Global.Plugins.AvailablePlugins);
             }
         }

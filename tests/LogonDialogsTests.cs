@@ -70,6 +70,8 @@ namespace SysFrame.Tests
         private static void ChangePassword(App app, string password, string expected)
         {
             ChangePW dialog = Wait<ChangePW>();
+            // On the login window's thread: Mono keeps one caret for all threads, and another thread's paint crashes on it.
+            Assert.Same(On(Wait<LoginForm>(), () => Thread.CurrentThread), On(dialog, () => Thread.CurrentThread));
             On(dialog, () =>
             {
                 Get<TextBox>(dialog, "tbOldPassword").Text = "abc12345";
