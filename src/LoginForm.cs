@@ -284,6 +284,12 @@ namespace SysFrame
 
         private void updatePic()
         {
+            //登录线程中调用时，在窗口线程上生成验证码图片
+            if (InvokeRequired)
+            {
+                Invoke(new MethodInvoker(updatePic));
+                return;
+            }
             try
             {
                 //生成随机验证码
@@ -1092,7 +1098,7 @@ namespace SysFrame
                 {
                     message = "登录失败，可能网络配置有误或者服务已停止！";
                 }
-                MessageBox.Show(message, "无法连接", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                Invoke(new MethodInvoker(() => MessageBox.Show(message, "无法连接", MessageBoxButtons.OK, MessageBoxIcon.Error)));
                 Process[] processes = Process.GetProcessesByName("SysFrame");
                 if (processes.Length != 0)
                 {
@@ -1175,13 +1181,13 @@ namespace SysFrame
             #region 检测是否修改了原始密码
             if (Global.Plugins.SysLogonInfo.ChgPWD.Equals("1"))
             {
-                MessageBox.Show("您还未修改原始密码，为了您的交易安全，请及时修改！", "温馨提示", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                Invoke(new MethodInvoker(() => MessageBox.Show("您还未修改原始密码，为了您的交易安全，请及时修改！", "温馨提示", MessageBoxButtons.OK, MessageBoxIcon.Warning)));
 
-                ChangePW cpw = new ChangePW(myPlugin, Tools.StrToBool((string)htConfig["ForceChangePassword"], false));
+                ChangePW cpw = (ChangePW)Invoke(new Func<ChangePW>(() => new ChangePW(myPlugin, Tools.StrToBool((string)htConfig["ForceChangePassword"], false))));
                 this.Invoke(new MethodInvoker(() => cpw.ShowDialog()));
                 if (cpw.DialogResult == DialogResult.No)//取消登录
                 {
-                    MessageBox.Show("对不起您没有修改密码，系统注销", "无法连接", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    Invoke(new MethodInvoker(() => MessageBox.Show("对不起您没有修改密码，系统注销", "无法连接", MessageBoxButtons.OK, MessageBoxIcon.Error)));
                     myPlugin.Dispose();
                     updatePic();
                     Invoke(enableControls, true, "");
@@ -1210,17 +1216,17 @@ namespace SysFrame
                 {
                     if (Global.Plugins.SysLogonInfo.Password.Trim().Length < 8)
                     {
-                        MessageBox.Show("您的密码长度不够，为了您的交易安全，请修改密码为8位以上，以数字和字母组合的密码！", "温馨提示", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                        Invoke(new MethodInvoker(() => MessageBox.Show("您的密码长度不够，为了您的交易安全，请修改密码为8位以上，以数字和字母组合的密码！", "温馨提示", MessageBoxButtons.OK, MessageBoxIcon.Warning)));
                     }
                     else
                     {
-                        MessageBox.Show("您的密码过于简单，为了您的交易安全，请修改密码为8位以上，以数字和字母组合的密码！", "温馨提示", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                        Invoke(new MethodInvoker(() => MessageBox.Show("您的密码过于简单，为了您的交易安全，请修改密码为8位以上，以数字和字母组合的密码！", "温馨提示", MessageBoxButtons.OK, MessageBoxIcon.Warning)));
                     }
-                    ChangePW cpw = new ChangePW(myPlugin, IsModify);
+                    ChangePW cpw = (ChangePW)Invoke(new Func<ChangePW>(() => new ChangePW(myPlugin, IsModify)));
                     this.Invoke(new MethodInvoker(() => cpw.ShowDialog()));
                     if (cpw.DialogResult == DialogResult.No)//取消登录
                     {
-                        MessageBox.Show("对不起您没有修改密码，系统注销", "无法连接", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        Invoke(new MethodInvoker(() => MessageBox.Show("对不起您没有修改密码，系统注销", "无法连接", MessageBoxButtons.OK, MessageBoxIcon.Error)));
 
                         myPlugin.Dispose();
                         updatePic();
@@ -1276,7 +1282,7 @@ namespace SysFrame
                 {
                     message = "登录失败，可能网络配置有误或者服务已停止！";
                 }
-                MessageBox.Show(message, "无法连接", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                Invoke(new MethodInvoker(() => MessageBox.Show(message, "无法连接", MessageBoxButtons.OK, MessageBoxIcon.Error)));
                 updatePic();
                 HandleCreated();
                 BooleanCallback cb = enableControls;

@@ -172,11 +172,18 @@ namespace SysFrame.Tests
             }
         }
 
+        private static readonly HashSet<Form> seen = new HashSet<Form>();
+
         public static List<Form> OpenForms()
         {
             for (int i = 0; ; i++)
             {
-                try { return new List<Form>(Application.OpenForms.Cast()); }
+                try
+                {
+                    List<Form> forms = new List<Form>(Application.OpenForms.Cast());
+                    lock (seen) seen.UnionWith(forms);
+                    return forms;
+                }
                 catch (InvalidOperationException) when (i < 10) { Thread.Sleep(10); }
             }
         }
@@ -326,6 +333,14 @@ namespace SysFrame.Tests
         {
             Stop();
             running = false;
+            // Mono's finalizer of a closed dialog (message boxes too) lays out the window that owned it; at the
+            // process's exit GDI+ is shut down and that fails on the finalizer thread. The runs' forms skip it.
+            lock (seen)
+            {
+                foreach (Form form in seen)
+                    GC.SuppressFinalize(form);
+                seen.Clear();
+            }
             foreach (var saved in savedSystems)
                 Global.Plugins.ConfigurationInfo.updateValue("Systems", saved.Key, saved.Value);
             foreach (var saved in savedFiles)
