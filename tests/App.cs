@@ -4,6 +4,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -107,6 +108,10 @@ namespace SysFrame.Tests
                 foreach (Form dialog in OpenForms().FindAll(f => f.Visible && f.Modal && !f.IsDisposed))
                     try { dialog.BeginInvoke((MethodInvoker)(() => dialog.DialogResult = DialogResult.Cancel)); } catch (Exception) { }
                 try { WaitUntil(() => !OpenForms().Exists(f => f.Visible && f.Modal), 5000); } catch (TimeoutException) { }
+                // A logout reloads the tree on a thread of its own, which fills it in place of "正在载入..": the run ends after that.
+                foreach (Form shown in OpenForms().FindAll(f => f is Frame && f.IsHandleCreated && !f.IsDisposed))
+                    try { WaitUntil(() => !On(shown, () => ((Frame)shown).treeView.Nodes.Cast<TreeNode>().Any(n => n.Text == "正在载入..")), 20000); }
+                    catch (Exception e) when (e is TimeoutException || e is ObjectDisposedException || e is InvalidOperationException) { }
                 // A run that ends by itself meanwhile leaves what is posted here in the thread's queue: the next run skips it.
                 int run = runs;
                 Form frame = OpenForms().Find(f => f is Frame && f.Visible && !f.IsDisposed);
@@ -122,7 +127,7 @@ namespace SysFrame.Tests
                 if (ended.WaitOne(10000))
                     return;
             }
-            throw new TimeoutException("the program did not end");
+            throw new TimeoutException("the program did not end: " + string.Join(", ", OpenForms().ConvertAll(f => f.GetType().Name + (f.Visible ? " visible" : "") + (f.Modal ? " modal" : "") + (f.IsHandleCreated ? "" : " no handle") + (f.IsDisposed ? " disposed" : ""))));
         }
 
         /// <summary>Message boxes whose text contains <paramref name="text"/> are closed with <paramref name="result"/>.</summary>
