@@ -126,6 +126,10 @@ namespace SysFrame.Tests
                 catch (InvalidOperationException) { }
                 if (ended.WaitOne(10000))
                     return;
+                // Mono drops the quit that Exit posts to a main window already destroyed, and the loop then waits
+                // with no window left; a quit posted from this thread goes through the driver's own window.
+                if (OpenForms().Count == 0)
+                    Application.ExitThread();
             }
             throw new TimeoutException("the program did not end: " + string.Join(", ", OpenForms().ConvertAll(f => f.GetType().Name + (f.Visible ? " visible" : "") + (f.Modal ? " modal" : "") + (f.IsHandleCreated ? "" : " no handle") + (f.IsDisposed ? " disposed" : ""))));
         }

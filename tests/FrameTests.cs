@@ -61,11 +61,13 @@ namespace SysFrame.Tests
 
                 Logout(app, frame);
                 app.Answer("服务器信息已经被修改完成，是否即刻生效！", DialogResult.OK);
+                TreeNode trading = Node(frame, "timebargin");
                 ClickNode(frame, "serverSet");
                 Form dialog = Wait<Form>(f => f.Name == "ServerSetForm" && f.Modal);
                 ClickButton(dialog, "确定");
                 app.WaitMessage("服务器信息已经被修改完成");
-                WaitUntil(() => Node(frame, "timebargin") != null && !frame.isLogin);
+                // That logout reloads the tree on its own thread: the run ends once it has put in new nodes.
+                WaitUntil(() => Node(frame, "timebargin") != null && Node(frame, "timebargin") != trading && !frame.isLogin);
             }
         }
 
