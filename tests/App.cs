@@ -127,11 +127,11 @@ namespace SysFrame.Tests
                 if (ended.WaitOne(10000))
                     return;
                 // Mono drops the quit that Exit posts to a main window already destroyed, and the loop then waits
-                // with no window left; a quit posted from this thread goes through the driver's own window.
-                if (OpenForms().Count == 0)
+                // with no window shown; a quit posted from this thread goes through the driver's own window.
+                if (!OpenForms().Exists(f => f.Visible))
                     Application.ExitThread();
             }
-            throw new TimeoutException("the program did not end: " + string.Join(", ", OpenForms().ConvertAll(f => f.GetType().Name + (f.Visible ? " visible" : "") + (f.Modal ? " modal" : "") + (f.IsHandleCreated ? "" : " no handle") + (f.IsDisposed ? " disposed" : ""))));
+            throw new TimeoutException("the program did not end: " + string.Join(", ", OpenForms().ConvertAll(f => f.GetType().Name + (f.Visible ? " visible" : "") + (f.Modal ? " modal" : "") + (f.IsHandleCreated ? "" : " no handle") + (f.IsDisposed ? " disposed" : ""))) + "; messages: " + string.Join(" | ", Messages.ToArray()));
         }
 
         /// <summary>Message boxes whose text contains <paramref name="text"/> are closed with <paramref name="result"/>.</summary>
