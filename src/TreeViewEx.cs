@@ -13,7 +13,6 @@ namespace SysFrame
     public class TreeViewEx : TreeView
     {
         public const int NOIMAGE = -1;
-        int indeximage;
         public TreeViewEx()
         {
             // OwnerDrawAll routes every node through OnDrawNode, including lines, plus/minus boxes
@@ -24,18 +23,19 @@ namespace SysFrame
         protected override void OnPaint(PaintEventArgs e)
         {
             Rectangle tmpForClipRect = e.ClipRectangle;
-            // Painting goes into an off-screen bitmap the size of the clip rectangle and is then
-            // copied to the clip rectangle's position on screen.
+            // Painting goes into an off-screen bitmap the size of the clip rectangle, shifted so that
+            // the clip rectangle's corner is its origin, and is then copied to that position on screen.
             Bitmap buffer = new Bitmap(e.ClipRectangle.Width, e.ClipRectangle.Height);
             Graphics gTreeView = Graphics.FromImage(buffer);
+            gTreeView.TranslateTransform(-e.ClipRectangle.X, -e.ClipRectangle.Y);
             PaintEventArgs e1 = new PaintEventArgs(gTreeView, e.ClipRectangle);
 
 
             base.OnPaint(e1);
 
-            buffer.Save(string.Format("c:\\{0}.jpg", indeximage));
-            indeximage++;
             e.Graphics.DrawImage(buffer, e.ClipRectangle.X, e.ClipRectangle.Y);
+            gTreeView.Dispose();
+            buffer.Dispose();
         }
 
 
@@ -64,7 +64,12 @@ namespace SysFrame
                 TreeView tv = this;
 
                 int import_Dis;
-                if (e.Node.IsVisible == false) return;
+                if (e.Node.IsVisible == false)
+                {
+                    gTreeNode.Dispose();
+                    buffer.Dispose();
+                    return;
+                }
                 // With Indent 19 this is 29 pixels per level.
                 import_Dis = tv.Indent + 10; //每次缩进距离
 
@@ -128,12 +133,12 @@ namespace SysFrame
 
                 //将字体画出,第一个参数:当前节点的图形绘制层;第二个参数:节点文字
                 if (Enabled)
-                    TextRenderer.DrawText(gTreeNode, e.Node.Text, Font, new_1, Color.White, Color.Transparent, TextFormatFlags.NoClipping | TextFormatFlags.VerticalCenter);
+                    TextRenderer.DrawText(gTreeNode, e.Node.Text, objF, new_1, Color.White, Color.Transparent, TextFormatFlags.NoClipping | TextFormatFlags.VerticalCenter);
                 else
                 {
-                    // Disabled text is drawn a quarter point smaller, in LightGray.
-                    Font myFont = new Font(Font.FontFamily, Font.Size - (float)0.25);
-                    TextRenderer.DrawText(gTreeNode, e.Node.Text, myFont, new_1, Color.LightGray, Color.Transparent, TextFormatFlags.NoClipping | TextFormatFlags.VerticalCenter);
+                    // Disabled text is drawn in the node's font a quarter point smaller, in LightGray.
+                    using (Font myFont = new Font(objF.FontFamily, objF.Size - (float)0.25))
+                        TextRenderer.DrawText(gTreeNode, e.Node.Text, myFont, new_1, Color.LightGray, Color.Transparent, TextFormatFlags.NoClipping | TextFormatFlags.VerticalCenter);
                 }   
 
                 int my_radius = 9;
@@ -206,7 +211,7 @@ namespace SysFrame
                         fourth_2 = new Point(-3 + (import_Dis >> 1), 0);
                         fourth_4 = new Point(-3 + (import_Dis >> 1), 1 + (e.Bounds.Height >> 1));
                     }
-                    else if (e.Node.Level != 0 && e.Node.Index == 0)//这是非根节点但是第一个节点
+                    else if (e.Node.Level != 0 && e.Node.Index == 0 && e.Node.NextNode != null)//这是非根节点但是第一个节点
                     {
                         // Non-root first children shift right by half the image width per level.
                         fourth_1 = new Point(-3 + import_Dis + (m_left >> 1) * e.Node.Level, 1 + (e.Bounds.Height >> 1));
@@ -261,6 +266,8 @@ namespace SysFrame
                     }
                 }
                 g.DrawImage(buffer, e.Bounds.X, e.Bounds.Y);
+                gTreeNode.Dispose();
+                buffer.Dispose();
             }
             else
             {

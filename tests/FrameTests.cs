@@ -40,6 +40,9 @@ namespace SysFrame.Tests
             using (App app = new App().Start())
             {
                 Frame frame = LoginAs("1001", "abc12345");
+                // Painting the tree leaves no picture behind.
+                On(frame, () => frame.treeView.Refresh());
+                Assert.Empty(Directory.GetFiles(Folder, "*.jpg"));
                 ClickNode(frame, "hq");
                 WaitUntil(() => PluginForm(frame, "HQClientForm") != null);
                 Form quotes = PluginForm(frame, "HQClientForm");
