@@ -157,7 +157,7 @@ namespace SysFrame
 		public static extern int GetWindowLong(HandleRef hWnd, int nIndex);
 
 		[DllImport("user32.dll", CharSet = CharSet.Auto)]
-		public static extern IntPtr SetWindowLong(HandleRef hWnd, int nIndex, long dwNewLong);
+		public static extern IntPtr SetWindowLong(HandleRef hWnd, int nIndex, int dwNewLong);
 
 		[DllImport("user32.dll")]
 		private static extern IntPtr GetSystemMenu(IntPtr hwnd, bool bRevert);
@@ -498,9 +498,9 @@ namespace SysFrame
 				ThreadStartAddNodes threadStartAddNodes = new ThreadStartAddNodes(treeView.Nodes, "nodes.xml");
 				threadStartAddNodes.NodeMouseDoubleClick += treeViewMenu_NodeMouseDoubleClick;
 				threadStartAddNodes.LoadNode();
-				int red = Tools.StrToInt((string)htConfig["ColorR"], 300);
-				int green = Tools.StrToInt((string)htConfig["ColorG"], 300);
-				int blue = Tools.StrToInt((string)htConfig["ColorB"], 300);
+				int red = Tools.StrToInt((string)htConfig?["ColorR"], 300);
+				int green = Tools.StrToInt((string)htConfig?["ColorG"], 300);
+				int blue = Tools.StrToInt((string)htConfig?["ColorB"], 300);
 				if (blue < 256 && red < 256 && green < 256)
 				{
 					treeView.BackColor = Color.FromArgb((byte)red, (byte)green, (byte)blue);
@@ -1153,10 +1153,12 @@ namespace SysFrame
 							}
 							catch (Win32Exception ex)
 							{
+								MessageBox.Show("启动做市商系统异常：" + ex.Message, "系统错误", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 								Logger.wirte(MsgType.ERROR, "启动做市商系统异常：" + ex.Message);
 							}
 							catch (Exception ex2)
 							{
+								MessageBox.Show("启动做市商系统异常：" + ex2.Message, "系统错误", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 								Logger.wirte(MsgType.ERROR, "启动做市商系统异常：" + ex2.Message);
 							}
 						}
@@ -1376,6 +1378,10 @@ namespace SysFrame
 					Form form;
 					if (splitContainerForm.Panel1.Controls[0].Name.CompareTo("ProgressCtrl") == 0)
 					{
+						if (splitContainerForm.Panel1.Controls.Count < 2)
+						{
+							break;
+						}
 						form = (Form)splitContainerForm.Panel1.Controls[1];
 					}
 					else
@@ -1542,6 +1548,7 @@ namespace SysFrame
 				graphics.DrawIcon(icon, new Rectangle(left + 4, 2, 20, 20));
 				graphics.DrawString(title, font, solidBrush, left + 24 + 4, 3f);
 				solidBrush.Dispose();
+				font.Dispose();
 			}
 			catch (Exception ex)
 			{
@@ -1810,6 +1817,7 @@ namespace SysFrame
 					EnableMenuItem(systemMenu, 61536u, 0u);
 				}
 			}
+			base.OnResize(e);
 		}
 
 		private void treeView_AfterSelect(object sender, TreeViewEventArgs e)

@@ -232,6 +232,10 @@ namespace SysFrame.Tests
                 Assert.Equal(Screen.PrimaryScreen.WorkingArea.Size, On(frame, () => frame.MaximumSize));
                 Assert.False(alt(Keys.X));
                 Assert.Equal(FormWindowState.Normal, On(frame, () => frame.WindowState));
+                // A resize reaches the frame's Resize subscribers.
+                bool resized = false;
+                On(frame, () => { frame.Resize += (sender, e) => resized = true; frame.Width -= 10; });
+                Assert.True(resized);
             }
         }
 

@@ -59,7 +59,7 @@ namespace SysFrame.util
                 Frame.BankTreeNode = _BankTreeNode;
                 Frame.WebTreeNode = _WebTreeNode;
                 //如果有自动登录别模块定义，则调用后续程序
-                if (NodeMouseDoubleClick != null && Frame.autoLogon)
+                if (NodeMouseDoubleClick != null && Frame.autoLogon && nodes.Count > 0)
                     (nodes[0].TreeView.FindForm()).Invoke(new dSendNodeDoubleClick(this.sendNodeDoubleClick));
             }
             catch (System.IO.FileNotFoundException fnfe)
@@ -153,7 +153,7 @@ namespace SysFrame.util
 										MELNOTOR.Log.Logger.wirte(MELNOTOR.Log.MsgType.Warn, "插件不可用" + arrPluginName[i]);
 										continue;
 									}
-                                    if (pluginName != "Web")
+                                    if (arrPluginName[i] != "Web")
                                     {
                                         newNode.ToolTipText += "(" + availablePlugin.Instance.Text + "版本：" + availablePlugin.Instance.Version + ")";
                                         Frame.VersionInfo += "(" + availablePlugin.Instance.Text + "版本：" + availablePlugin.Instance.Version + ")";

@@ -6,7 +6,7 @@
 typedef struct { int32_t x, y, width, height; } RECT_STUB;
 
 int32_t GetWindowLong(void *hwnd, int32_t index) { return 0; }
-intptr_t SetWindowLong(void *hwnd, int32_t index, int64_t value) { return 0; }
+intptr_t SetWindowLong(void *hwnd, int32_t index, int32_t value) { return 0; }
 void *GetSystemMenu(void *hwnd, int32_t revert) { return 0; }
 int32_t EnableMenuItem(void *menu, uint32_t item, uint32_t enable) { return -1; }
 int32_t MoveWindow(int32_t hwnd, int32_t x, int32_t y, int32_t width, int32_t height, int32_t repaint) { return 0; }
