@@ -563,7 +563,8 @@ namespace SysFrame
                 Graphics g = Graphics.FromImage(image);
                 g.Clear(Color.AliceBlue);
 
-                g.DrawRectangle(new Pen(Color.Black, 0), 0, 0, image.Width - 1, image.Height - 1);
+                using (Pen borderPen = new Pen(Color.Black, 0))
+                    g.DrawRectangle(borderPen, 0, 0, image.Width - 1, image.Height - 1);
 
                 g.SmoothingMode = SmoothingMode.AntiAlias;
                 Random random = new Random();
@@ -575,6 +576,7 @@ namespace SysFrame
                     int y = random.Next(0, image.Height);
                     g.DrawRectangle(dotPen, x, y, 1, 1);
                 }
+                dotPen.Dispose();
                 //把字符串的每一个字符变成Char数组
                 char[] chars = randomCode.ToCharArray();
 
@@ -587,7 +589,7 @@ namespace SysFrame
 
                 for (int i = 0; i < chars.Length; i++)
                 {
-                    int cindex = random.Next(7);
+                    int cindex = random.Next(8);
                     int findex = random.Next(5);
 
                     Font f = new Font(fonts[findex], 13, FontStyle.Bold);
@@ -601,8 +603,14 @@ namespace SysFrame
                     g.DrawString(chars[i].ToString(), f, b, 1, 1, format);
                     g.RotateTransform(-angle);
                     g.TranslateTransform(2, -dot.Y);
+                    f.Dispose();
+                    b.Dispose();
                 }
+                g.Dispose();
+                Image oldImage = this.pbVerifyCode.Image;
                 this.pbVerifyCode.Image = image;
+                if (oldImage != null)
+                    oldImage.Dispose();
             }
             catch (System.ArgumentException)
             {
@@ -868,7 +876,8 @@ namespace SysFrame
             {
                 this.buttonExit.Enabled = true;
                 this.btSetNetWork.Enabled = true;
-                buttonLogin.Enabled = true;
+                //登录线程运行时登录按钮保持禁用，由登录线程恢复
+                buttonLogin.Enabled = !loadingCircle1.Active;
             }
         }
 
@@ -1057,10 +1066,14 @@ namespace SysFrame
         /// <param name="obj"></param>
         public void Connect(object obj)
         {
-            if (username.Text != "" && password.Text != "")
+            //登录线程中，在窗口线程上读取用户名、密码和窗口句柄
+            string name = string.Empty, pass = string.Empty;
+            IntPtr handle = IntPtr.Zero;
+            Invoke(new MethodInvoker(() => { name = username.Text; pass = password.Text; handle = Handle; }));
+            if (name != "" && pass != "")
             {
-                Global.Plugins.SysLogonInfo.TraderID = username.Text;
-                Global.Plugins.SysLogonInfo.Password = password.Text;
+                Global.Plugins.SysLogonInfo.TraderID = name;
+                Global.Plugins.SysLogonInfo.Password = pass;
             }
             else if (this.UserName != "" && this.PassWord != "")
             {
@@ -1069,8 +1082,8 @@ namespace SysFrame
             }
             else
             {
-                Global.Plugins.SysLogonInfo.TraderID = username.Text;
-                Global.Plugins.SysLogonInfo.Password = password.Text;
+                Global.Plugins.SysLogonInfo.TraderID = name;
+                Global.Plugins.SysLogonInfo.Password = pass;
             }
             Global.Plugins.SysLogonInfo.VersionInfo = (string)this.htConfig["Version"];
 
@@ -1083,8 +1096,8 @@ namespace SysFrame
             }
             catch (Exception)
             {
-                DialogResult = DialogResult.No;
-                if (WinSendMessage.isSuccessSendMsgByProcessName("SysFrame", "false", this.Handle))
+                Invoke(new MethodInvoker(() => DialogResult = DialogResult.No));
+                if (WinSendMessage.isSuccessSendMsgByProcessName("SysFrame", "false", handle))
                 {
                     Application.ExitThread();
                     Application.Exit();
@@ -1102,7 +1115,7 @@ namespace SysFrame
                 Process[] processes = Process.GetProcessesByName("SysFrame");
                 if (processes.Length != 0)
                 {
-                    if (WinSendMessage.isSuccessSendMsgByProcessName("SysFrame", "false", this.Handle))
+                    if (WinSendMessage.isSuccessSendMsgByProcessName("SysFrame", "false", handle))
                     {
                         Application.ExitThread();
                         Application.Exit();
@@ -1112,11 +1125,11 @@ namespace SysFrame
                 HandleCreated();
                 BooleanCallback cb = enableControls;
                 Invoke(cb, new object[] { true, message });
-                DialogResult = DialogResult.None;
+                Invoke(new MethodInvoker(() => DialogResult = DialogResult.None));
                 return;
             }
 
-            recordUsername(username.Text.Trim());
+            recordUsername(name.Trim());
 
             try
             {
@@ -1126,12 +1139,12 @@ namespace SysFrame
                 {
                     updatePic();
                     Invoke(enableControls, true, "");
-                    DialogResult = DialogResult.No;
+                    Invoke(new MethodInvoker(() => DialogResult = DialogResult.No));
 
                     Process[] processes = Process.GetProcessesByName("SysFrame");
                     if (processes.Length != 0)
                     {
-                        if (WinSendMessage.isSuccessSendMsgByProcessName("SysFrame", "false", this.Handle))
+                        if (WinSendMessage.isSuccessSendMsgByProcessName("SysFrame", "false", handle))
                         {
                             Application.ExitThread();
                             Application.Exit();
@@ -1148,12 +1161,12 @@ namespace SysFrame
                     {
                         updatePic();
                         Invoke(enableControls, true, "");
-                        DialogResult = DialogResult.No;
+                        Invoke(new MethodInvoker(() => DialogResult = DialogResult.No));
 
                         Process[] processes = Process.GetProcessesByName("SysFrame");
                         if (processes.Length != 0)
                         {
-                            if (WinSendMessage.isSuccessSendMsgByProcessName("SysFrame", "false", this.Handle))
+                            if (WinSendMessage.isSuccessSendMsgByProcessName("SysFrame", "false", handle))
                             {
                                 Application.ExitThread();
                                 Application.Exit();
@@ -1165,12 +1178,12 @@ namespace SysFrame
             }
             catch (Exception)
             {
-                DialogResult = DialogResult.No;
+                Invoke(new MethodInvoker(() => DialogResult = DialogResult.No));
 
                 Process[] processes = Process.GetProcessesByName("SysFrame");
                 if (processes.Length != 0)
                 {
-                    if (WinSendMessage.isSuccessSendMsgByProcessName("SysFrame", "false", this.Handle))
+                    if (WinSendMessage.isSuccessSendMsgByProcessName("SysFrame", "false", handle))
                     {
                         Application.ExitThread();
                         Application.Exit();
@@ -1191,12 +1204,12 @@ namespace SysFrame
                     myPlugin.Dispose();
                     updatePic();
                     Invoke(enableControls, true, "");
-                    DialogResult = DialogResult.No;
+                    Invoke(new MethodInvoker(() => DialogResult = DialogResult.No));
 
                     Process[] processes = Process.GetProcessesByName("SysFrame");
                     if (processes.Length != 0)
                     {
-                        if (WinSendMessage.isSuccessSendMsgByProcessName("SysFrame", "false", this.Handle))
+                        if (WinSendMessage.isSuccessSendMsgByProcessName("SysFrame", "false", handle))
                         {
                             Application.ExitThread();
                             Application.Exit();
@@ -1231,12 +1244,12 @@ namespace SysFrame
                         myPlugin.Dispose();
                         updatePic();
                         Invoke(enableControls, true, "");
-                        DialogResult = DialogResult.No;
+                        Invoke(new MethodInvoker(() => DialogResult = DialogResult.No));
 
                         Process[] processes = Process.GetProcessesByName("SysFrame");
                         if (processes.Length != 0)
                         {
-                            if (WinSendMessage.isSuccessSendMsgByProcessName("SysFrame", "false", this.Handle))
+                            if (WinSendMessage.isSuccessSendMsgByProcessName("SysFrame", "false", handle))
                             {
                                 Application.ExitThread();
                                 Application.Exit();
@@ -1249,7 +1262,7 @@ namespace SysFrame
             }
             #endregion
 
-            DialogResult = DialogResult.OK;
+            Invoke(new MethodInvoker(() => DialogResult = DialogResult.OK));
 
 
             if (fristRun && this.Args != null)
@@ -1271,8 +1284,10 @@ namespace SysFrame
         }
         public void AgencyConnect(object obj)
         {
-            Global.Plugins.SysLogonInfo.AgencyNo = username.Text.Trim();
-            Global.Plugins.SysLogonInfo.AgencyPhonePassword = password.Text.Trim();
+            string name = string.Empty, pass = string.Empty;
+            Invoke(new MethodInvoker(() => { name = username.Text.Trim(); pass = password.Text.Trim(); }));
+            Global.Plugins.SysLogonInfo.AgencyNo = name;
+            Global.Plugins.SysLogonInfo.AgencyPhonePassword = pass;
             string message = string.Empty;
             bool result = myPlugin.AgencyLogon(ref message);
             Logger.wirte(MsgType.Normal, "登录返回信息：" + result + "  " + message);
@@ -1287,14 +1302,14 @@ namespace SysFrame
                 HandleCreated();
                 BooleanCallback cb = enableControls;
                 Invoke(cb, new object[] { true, message });
-                DialogResult = DialogResult.None;
+                Invoke(new MethodInvoker(() => DialogResult = DialogResult.None));
                 return;
             }
 
-            recordUsername(username.Text.Trim());
+            recordUsername(name);
 
 
-            DialogResult = DialogResult.OK;
+            Invoke(new MethodInvoker(() => DialogResult = DialogResult.OK));
         }
 
         #region 检测密码和用户名的正确性
@@ -2035,9 +2050,9 @@ namespace SysFrame
                         Logger.wirte(ex);
                     }
                 }
-                isRunServerLoad = true;
 
             }
+            isRunServerLoad = true;
         }
         private delegate void repaceListBoxLineCallBack(string lineStr, int indexId);
 
@@ -2075,6 +2090,7 @@ namespace SysFrame
                 }
                 else
                 {
+                    socket.Close();
                     return -1;
                 }
             }
@@ -2099,7 +2115,9 @@ namespace SysFrame
             }
             finally
             {
-                connectDone.Set();
+                //超时关闭的旧套接字不通知下一次测速
+                if (ar.AsyncState == socket)
+                    connectDone.Set();
             }
         }
 
@@ -2209,7 +2227,8 @@ namespace SysFrame
                 float upMargin = (e.Bounds.Height - e.Font.Height) / 2;
 
                 RectangleF rect = new RectangleF(e.Bounds.X, e.Bounds.Y + upMargin, e.Bounds.Width, e.Font.Height);
-                e.Graphics.DrawString(listBoxServerSpeed.Items[e.Index].ToString(), e.Font, new SolidBrush(e.ForeColor), rect);
+                using (Brush brush = new SolidBrush(e.ForeColor))
+                    e.Graphics.DrawString(listBoxServerSpeed.Items[e.Index].ToString(), e.Font, brush, rect);
             }
             catch (Exception)
             {

@@ -112,8 +112,17 @@ namespace SysFrame.Tests
                 Assert.NotSame(before, Global.Plugins.AvailablePlugins.Find("Trade").Instance);
                 Assert.Equal(6, Global.Plugins.AvailablePlugins.Count);
 
-                Login(OpenLoginDialog(frame), "1001", "abc12345");
-                WaitUntil(() => frame.isLogin && PluginForm(frame, "TMainForm") != null);
+                // The login thread leaves the dialog's controls to the dialog's own thread.
+                Control.CheckForIllegalCrossThreadCalls = true;
+                try
+                {
+                    Login(OpenLoginDialog(frame), "1001", "abc12345");
+                    WaitUntil(() => frame.isLogin && PluginForm(frame, "TMainForm") != null);
+                }
+                finally
+                {
+                    Control.CheckForIllegalCrossThreadCalls = false;
+                }
                 Assert.Equal("1001欢迎您", On(frame, () => Node(frame, "userFunction").Text));
             }
         }

@@ -58,7 +58,16 @@ namespace SysFrame.Tests
                 TryLogin(app, login, "1001", "abc12345", code == "0000" ? "1111" : "0000", "验证码错误,请重新输入.");
                 WaitUntil(() => On(login, () => Get<TextBox>(login, "tbVerifyCode").Text == ""));
 
-                TryLogin(app, login, "1001", "wrong", null, "登录失败！交易密码输入有误！");
+                // While the login runs, its button stays disabled.
+                bool enabledWhileRunning = On(login, () =>
+                {
+                    Get<TextBox>(login, "password").Text = "wrong";
+                    Get<TextBox>(login, "tbVerifyCode").Text = Get<string>(login, "randomCode");
+                    Get<Button>(login, "buttonLogin").PerformClick();
+                    return Get<Button>(login, "buttonLogin").Enabled;
+                });
+                app.WaitMessage("登录失败！交易密码输入有误！");
+                Assert.False(enabledWhileRunning);
                 WaitUntil(() => On(login, () => Get<TextBox>(login, "password").Text == "" && Get<TextBox>(login, "password").Enabled));
                 Assert.Equal("1001", On(login, () => Get<TextBox>(login, "username").Text));
 
