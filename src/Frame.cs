@@ -75,7 +75,7 @@ namespace SysFrame
 
 		private TreeNode MessageTreeNode;
 
-		private bool updateColse;
+		private bool updateClose;
 
 		private Thread startCheckUpdate;
 
@@ -103,7 +103,7 @@ namespace SysFrame
 
 		private Thread loadnodeThread;
 
-		private bool fristRunAfterLogin;
+		private bool firstRunAfterLogin;
 
 		private bool AfterSelect;
 
@@ -207,8 +207,7 @@ namespace SysFrame
 		{
 			SetStyle(ControlStyles.UserPaint, value: true);
 			SetStyle(ControlStyles.AllPaintingInWmPaint, value: true);
-			Version version = Environment.Version;
-			if (version.Major < 2)
+			if (Environment.Version.Major < 2)
 			{
 				SetStyle(ControlStyles.DoubleBuffer, value: true);
 			}
@@ -261,9 +260,9 @@ namespace SysFrame
 				{
 					base.Width = int.Parse(argValue);
 				}
-				catch (Exception ex2)
+				catch (Exception ex)
 				{
-					Logger.wirte(MsgType.ERROR, ex2.Message);
+					Logger.wirte(MsgType.ERROR, ex.Message);
 				}
 			}
 			argValue = ((htArgs != null && htArgs.ContainsKey("height")) ? htArgs["height"].ToString() : null);
@@ -273,9 +272,9 @@ namespace SysFrame
 				{
 					base.Height = int.Parse(argValue);
 				}
-				catch (Exception ex3)
+				catch (Exception ex)
 				{
-					Logger.wirte(MsgType.ERROR, ex3.Message);
+					Logger.wirte(MsgType.ERROR, ex.Message);
 				}
 			}
 			string xText = null;
@@ -291,9 +290,9 @@ namespace SysFrame
 					base.StartPosition = FormStartPosition.Manual;
 					base.Location = new Point(int.Parse(xText), int.Parse(argValue));
 				}
-				catch (Exception ex4)
+				catch (Exception ex)
 				{
-					Logger.wirte(MsgType.ERROR, ex4.Message);
+					Logger.wirte(MsgType.ERROR, ex.Message);
 				}
 			}
 			if (htArgs != null && htArgs.ContainsKey("Minimized"))
@@ -311,8 +310,7 @@ namespace SysFrame
 		{
 			try
 			{
-				MessagePlay method = InvokeMessagePlay;
-				BeginInvoke(method);
+				BeginInvoke(new MessagePlay(InvokeMessagePlay));
 			}
 			catch (Exception ex)
 			{
@@ -333,7 +331,7 @@ namespace SysFrame
 						{
 							MessageTreeNodeText = node.Text;
 							node.Text = string.Format("{0}(有新消息)", MessageTreeNodeText);
-							notifyIconSysFrame.Text = string.Format("有新公告消息");
+							notifyIconSysFrame.Text = "有新公告消息";
 							MessageTreeNode = node;
 						}
 						playImage = !playImage;
@@ -373,7 +371,7 @@ namespace SysFrame
 			IntPtr systemMenu = GetSystemMenu(base.Handle, bRevert: false);
 			if (systemMenu != IntPtr.Zero)
 			{
-				EnableMenuItem(systemMenu, 61536u, 0u);
+				EnableMenuItem(systemMenu, SC_CLOSE, MF_ENABLED);
 			}
 		}
 
@@ -395,15 +393,15 @@ namespace SysFrame
 			LogonInfo sysLogonInfo = Global.Plugins.SysLogonInfo;
 			if (sysLogonInfo.LastTime != null && sysLogonInfo.LastTime.Length > 0 && isDisplayLastIP)
 			{
-				Image image = (Image)Global.Plugins.SysResourceManager.GetObject("TradeImg_InfoPic");
-				Image image2 = (Image)Global.Plugins.SysResourceManager.GetObject("TradeImg_InfoClose");
-				if (image != null && image2 != null)
+				Image infoImage = (Image)Global.Plugins.SysResourceManager.GetObject("TradeImg_InfoPic");
+				Image closeImage = (Image)Global.Plugins.SysResourceManager.GetObject("TradeImg_InfoClose");
+				if (infoImage != null && closeImage != null)
 				{
-					System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(image);
-                    System.Drawing.Bitmap bitmap2 = new System.Drawing.Bitmap(image2);
+					System.Drawing.Bitmap infoBitmap = new System.Drawing.Bitmap(infoImage);
+                    System.Drawing.Bitmap closeBitmap = new System.Drawing.Bitmap(closeImage);
                     TaskbarNotifier taskbarNotifier = new TaskbarNotifier();
-					taskbarNotifier.SetBackgroundBitmap(bitmap, Color.FromArgb(0, 0, 255));
-					taskbarNotifier.SetCloseBitmap(bitmap2, Color.FromArgb(0, 0, 255), new Point(210, 5));
+					taskbarNotifier.SetBackgroundBitmap(infoBitmap, Color.FromArgb(0, 0, 255));
+					taskbarNotifier.SetCloseBitmap(closeBitmap, Color.FromArgb(0, 0, 255), new Point(210, 5));
 					taskbarNotifier.TitleRectangle = new Rectangle(70, 30, 85, 22);
 					taskbarNotifier.ContentRectangle = new Rectangle(41, 60, 150, 52);
 					taskbarNotifier.AutoHide = true;
@@ -440,8 +438,7 @@ namespace SysFrame
 				}
 				if (File.Exists(Global.cProperties.ImagePath))
 				{
-					string imagePath = Global.cProperties.ImagePath;
-					splitContainerForm.Panel1.BackgroundImage = Image.FromFile(imagePath);
+					splitContainerForm.Panel1.BackgroundImage = Image.FromFile(Global.cProperties.ImagePath);
 				}
 				else
 				{
@@ -449,8 +446,7 @@ namespace SysFrame
 				}
 				if (File.Exists(Global.cProperties.IconPath))
 				{
-					string iconPath = Global.cProperties.IconPath;
-					base.Icon = new Icon(iconPath);
+					base.Icon = new Icon(Global.cProperties.IconPath);
 					Global.Plugins.SystemIcon = base.Icon;
 				}
 				else
@@ -460,14 +456,11 @@ namespace SysFrame
 				}
 				if (File.Exists(AppDomain.CurrentDomain.BaseDirectory + "ZENVOVEL.xml"))
 				{
-					XmlDocument xmlDocument2 = new XmlDocument();
-					xmlDocument2.Load(AppDomain.CurrentDomain.BaseDirectory + "ZENVOVEL.xml");
-					string innerText = xmlDocument2.SelectSingleNode("CONFIG").SelectSingleNode("COMPONENT").SelectSingleNode("Version")
+					XmlDocument versionDocument = new XmlDocument();
+					versionDocument.Load(AppDomain.CurrentDomain.BaseDirectory + "ZENVOVEL.xml");
+					string innerText = versionDocument.SelectSingleNode("CONFIG").SelectSingleNode("COMPONENT").SelectSingleNode("Version")
 						.InnerText;
-                    string[] versionParts = innerText.Split(new char[1]
-					{
-						'.'
-					});
+                    string[] versionParts = innerText.Split('.');
 					string version = string.Empty;
                     if (versionParts.Length >= 2)
 					{
@@ -526,12 +519,12 @@ namespace SysFrame
 			{
 			}
 			while (treeView.Nodes.Count <= 1);
-			selectTreeViewCallBack method = fristSelectTreeView;
-			HandleCreated();
-			Invoke(method, (object[])null);
+			selectTreeViewCallBack method = firstSelectTreeView;
+			WaitForHandle();
+			Invoke(method);
 		}
 
-		private void HandleCreated()
+		private void WaitForHandle()
 		{
 			while (!base.IsHandleCreated)
 			{
@@ -539,9 +532,9 @@ namespace SysFrame
 			}
 		}
 
-		private void fristSelectTreeView()
+		private void firstSelectTreeView()
 		{
-			fristRunAfterLogin = true;
+			firstRunAfterLogin = true;
 			foreach (TreeNode node in treeView.Nodes)
 			{
 				List<IPlugin> list = (List<IPlugin>)node.Tag;
@@ -555,7 +548,7 @@ namespace SysFrame
 					{
 						treeView.SelectedNode = node;
 						treeView.Focus();
-						fristRunAfterLogin = false;
+						firstRunAfterLogin = false;
 						return;
 					}
 				}
@@ -576,8 +569,7 @@ namespace SysFrame
 		private void SetTreeLockThread(bool _lock)
 		{
 			IsScreenLock = !_lock;
-			TreeLock method = InvokeSetTreeLockThread;
-			Invoke(method, _lock);
+			Invoke(new TreeLock(InvokeSetTreeLockThread), _lock);
 		}
 
 		private void InvokeSetTreeLockThread(bool _lock)
@@ -615,8 +607,7 @@ namespace SysFrame
 						TreeViewEventArgs messageArgs = new TreeViewEventArgs(node);
 						treeView.SelectedNode = node;
 						treeViewMenu_AfterSelect(this, messageArgs);
-						ResetMessageTimerEvent method = ResetMessageTimer;
-						Invoke(method, node);
+						Invoke(new ResetMessageTimerEvent(ResetMessageTimer), node);
 						break;
 					}
 				}
@@ -642,7 +633,7 @@ namespace SysFrame
 		{
 			try
 			{
-				if (!updateColse)
+				if (!updateClose)
 				{
 					if (MessageBox.Show("确定要退出程序吗？", "信息提示", MessageBoxButtons.OKCancel, MessageBoxIcon.Question) == DialogResult.Cancel)
 					{
@@ -732,16 +723,14 @@ namespace SysFrame
 					if (checkForUpdate.UpdateLevel == 1)
 					{
 						checkForUpdate.StartUpdate();
-						updateColse = true;
-						MethodInvoker methodInvoker = Close;
-						BeginInvoke(methodInvoker);
+						updateClose = true;
+						BeginInvoke(new MethodInvoker(Close));
 					}
 					else if (MessageBox.Show(Form.ActiveForm, "检查到新的更新，是否更新程序！", "程序更新", MessageBoxButtons.OKCancel, MessageBoxIcon.Asterisk) == DialogResult.OK)
 					{
 						checkForUpdate.StartUpdate();
-						updateColse = true;
-						MethodInvoker methodInvoker2 = Close;
-						BeginInvoke(methodInvoker2);
+						updateClose = true;
+						BeginInvoke(new MethodInvoker(Close));
 					}
 				}
 			}
@@ -798,7 +787,7 @@ namespace SysFrame
 
 		private void treeView_BeforeSelect(object sender, TreeViewCancelEventArgs e)
 		{
-			if (e.Action == TreeViewAction.Unknown && !fristRunAfterLogin)
+			if (e.Action == TreeViewAction.Unknown && !firstRunAfterLogin)
 			{
 				e.Cancel = true;
 			}
@@ -879,7 +868,7 @@ namespace SysFrame
 			}
 		}
 
-		private void LoadWebFrom()
+		private void LoadWebForm()
 		{
 			try
 			{
@@ -1156,10 +1145,10 @@ namespace SysFrame
 								MessageBox.Show("启动做市商系统异常：" + ex.Message, "系统错误", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 								Logger.wirte(MsgType.ERROR, "启动做市商系统异常：" + ex.Message);
 							}
-							catch (Exception ex2)
+							catch (Exception ex)
 							{
-								MessageBox.Show("启动做市商系统异常：" + ex2.Message, "系统错误", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-								Logger.wirte(MsgType.ERROR, "启动做市商系统异常：" + ex2.Message);
+								MessageBox.Show("启动做市商系统异常：" + ex.Message, "系统错误", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+								Logger.wirte(MsgType.ERROR, "启动做市商系统异常：" + ex.Message);
 							}
 						}
 						else
@@ -1172,12 +1161,12 @@ namespace SysFrame
 							process.StartInfo.RedirectStandardOutput = true;
 							process.StartInfo.RedirectStandardError = true;
 							process.StartInfo.WorkingDirectory = parentDirectory;
-							string encryptedId2 = EncryptDESString.EncryptDES(Global.Plugins.SysLogonInfo.TraderID, "<ID_KEY>");
-							string encryptedPassword2 = EncryptDESString.EncryptDES(Global.Plugins.SysLogonInfo.Password, "<PW_KEY>");
-							bool unifyUserName2 = Tools.StrToBool((string)htConfig["UnifyUserName"], false);
-							if (unifyUserName2)
+							string encryptedId = EncryptDESString.EncryptDES(Global.Plugins.SysLogonInfo.TraderID, "<ID_KEY>");
+							string encryptedPassword = EncryptDESString.EncryptDES(Global.Plugins.SysLogonInfo.Password, "<PW_KEY>");
+							bool unifyUserName = Tools.StrToBool((string)htConfig["UnifyUserName"], false);
+							if (unifyUserName)
 							{
-								process.StartInfo.Arguments = encryptedId2 + " " + encryptedPassword2;
+								process.StartInfo.Arguments = encryptedId + " " + encryptedPassword;
 							}
 							else
 							{
@@ -1192,14 +1181,14 @@ namespace SysFrame
 						{
 							ResetMessageTimer(e.Node);
 						}
-						List<IPlugin> list2 = (List<IPlugin>)e.Node.Tag;
-						if (list2 == null)
+						List<IPlugin> list = (List<IPlugin>)e.Node.Tag;
+						if (list == null)
 						{
 							return;
 						}
-						for (int j = 0; j < list2.Count; j++)
+						for (int j = 0; j < list.Count; j++)
 						{
-							if ((list2[j].DisplayType == DisplayTypes.Dialogue || list2[j].DisplayType == DisplayTypes.Browse || (list2[j].Name.Equals("AgencyTrade") && !isAgencyLogin)) && treeView.SelectedNode == e.Node)
+							if ((list[j].DisplayType == DisplayTypes.Dialogue || list[j].DisplayType == DisplayTypes.Browse || (list[j].Name.Equals("AgencyTrade") && !isAgencyLogin)) && treeView.SelectedNode == e.Node)
 							{
 								TreeViewEventArgs clickArgs = new TreeViewEventArgs(e.Node);
 								treeViewMenu_AfterSelect(this, clickArgs);
@@ -1211,10 +1200,10 @@ namespace SysFrame
 					treeViewMenu_AfterSelect(this, selectArgs);
 				}
 			}
-			catch (Exception ex3)
+			catch (Exception ex)
 			{
-				MessageBox.Show(ex3.Message, "系统错误", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-				Logger.wirte(MsgType.ERROR, ex3.Message);
+				MessageBox.Show(ex.Message, "系统错误", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+				Logger.wirte(MsgType.ERROR, ex.Message);
 			}
 		}
 
@@ -1324,35 +1313,35 @@ namespace SysFrame
 		{
 			try
 			{
-				TreeNode treeNode = new TreeNode();
-				treeNode.Name = "userFunction";
-				treeNode.ToolTipText = Global.Plugins.SysLogonInfo.TraderID + "功能树";
-				treeNode.Text = Global.Plugins.SysLogonInfo.TraderID + "欢迎您";
-				treeNode.ImageIndex = ThreadStartAddNodes.CreateDeptImageList(treeView.ImageList, "images/t_hy.bmp");
-				treeNode.SelectedImageIndex = ThreadStartAddNodes.CreateDeptImageList(treeView.ImageList, "images/t_hy.bmp");
-                TreeNode treeNode2 = new TreeNode();
-				treeNode2.Name = "logout";
-				treeNode2.ToolTipText = "注销所有系统";
-				treeNode2.Text = "注销";
-				treeNode2.ImageIndex = ThreadStartAddNodes.CreateDeptImageList(treeView.ImageList, "images/t_zx.bmp");
-				treeNode2.SelectedImageIndex = ThreadStartAddNodes.CreateDeptImageList(treeView.ImageList, "images/t_zx.bmp");
-                TreeNode treeNode3 = new TreeNode();
-				treeNode3.Name = "chgPwd";
-				treeNode3.ToolTipText = "修改密码";
-				treeNode3.Text = "修改密码";
-				treeNode3.ImageIndex = ThreadStartAddNodes.CreateDeptImageList(treeView.ImageList, "images/t_xgmm.bmp");
-				treeNode3.SelectedImageIndex = ThreadStartAddNodes.CreateDeptImageList(treeView.ImageList, "images/t_xgmm.bmp");
-				treeNode.Nodes.Add(treeNode2);
-				treeNode.Nodes.Add(treeNode3);
-                TreeNode treeNode4 = new TreeNode();
-				treeNode4.Name = "ChangeSysFrame";
-				treeNode4.ToolTipText = "切换系统";
-				treeNode4.Text = "切换系统";
-				treeNode4.ImageIndex = ThreadStartAddNodes.CreateDeptImageList(treeView.ImageList, "images/t_jygl.bmp");
-				treeNode4.SelectedImageIndex = ThreadStartAddNodes.CreateDeptImageList(treeView.ImageList, "images/t_jygl.bmp");
-				treeNode.Nodes.Add(treeNode4);
-				treeNode.Expand();
-				treeView.Nodes.Add(treeNode);
+				TreeNode userNode = new TreeNode();
+				userNode.Name = "userFunction";
+				userNode.ToolTipText = Global.Plugins.SysLogonInfo.TraderID + "功能树";
+				userNode.Text = Global.Plugins.SysLogonInfo.TraderID + "欢迎您";
+				userNode.ImageIndex = ThreadStartAddNodes.CreateDeptImageList(treeView.ImageList, "images/t_hy.bmp");
+				userNode.SelectedImageIndex = ThreadStartAddNodes.CreateDeptImageList(treeView.ImageList, "images/t_hy.bmp");
+                TreeNode logoutNode = new TreeNode();
+				logoutNode.Name = "logout";
+				logoutNode.ToolTipText = "注销所有系统";
+				logoutNode.Text = "注销";
+				logoutNode.ImageIndex = ThreadStartAddNodes.CreateDeptImageList(treeView.ImageList, "images/t_zx.bmp");
+				logoutNode.SelectedImageIndex = ThreadStartAddNodes.CreateDeptImageList(treeView.ImageList, "images/t_zx.bmp");
+                TreeNode chgPwdNode = new TreeNode();
+				chgPwdNode.Name = "chgPwd";
+				chgPwdNode.ToolTipText = "修改密码";
+				chgPwdNode.Text = "修改密码";
+				chgPwdNode.ImageIndex = ThreadStartAddNodes.CreateDeptImageList(treeView.ImageList, "images/t_xgmm.bmp");
+				chgPwdNode.SelectedImageIndex = ThreadStartAddNodes.CreateDeptImageList(treeView.ImageList, "images/t_xgmm.bmp");
+				userNode.Nodes.Add(logoutNode);
+				userNode.Nodes.Add(chgPwdNode);
+                TreeNode changeSysFrameNode = new TreeNode();
+				changeSysFrameNode.Name = "ChangeSysFrame";
+				changeSysFrameNode.ToolTipText = "切换系统";
+				changeSysFrameNode.Text = "切换系统";
+				changeSysFrameNode.ImageIndex = ThreadStartAddNodes.CreateDeptImageList(treeView.ImageList, "images/t_jygl.bmp");
+				changeSysFrameNode.SelectedImageIndex = ThreadStartAddNodes.CreateDeptImageList(treeView.ImageList, "images/t_jygl.bmp");
+				userNode.Nodes.Add(changeSysFrameNode);
+				userNode.Expand();
+				treeView.Nodes.Add(userNode);
 			}
 			catch (Exception ex)
 			{
@@ -1396,10 +1385,7 @@ namespace SysFrame
 					if (formType.Name.Equals("HQClientForm"))
 					{
 						KeyEventArgs keyEventArgs = new KeyEventArgs(keyData);
-						formType.InvokeMember("KDown", BindingFlags.Instance | BindingFlags.InvokeMethod | BindingFlags.Public, null, form, new object[1]
-						{
-							keyEventArgs
-						});
+						formType.InvokeMember("KDown", BindingFlags.Instance | BindingFlags.InvokeMethod | BindingFlags.Public, null, form, new object[] { keyEventArgs });
 					}
 					break;
 				default:
@@ -1543,8 +1529,7 @@ namespace SysFrame
 				pt[4] = new Point(width, 3);
 				pt[5] = new Point(width, height);
 				pt[6] = new Point(0, height);
-				Brush buttonHighlight = SystemBrushes.ButtonHighlight;
-				graphics.FillPolygon(buttonHighlight, pt);
+				graphics.FillPolygon(SystemBrushes.ButtonHighlight, pt);
 				graphics.DrawIcon(icon, new Rectangle(left + 4, 2, 20, 20));
 				graphics.DrawString(title, font, solidBrush, left + 24 + 4, 3f);
 				solidBrush.Dispose();
@@ -1561,11 +1546,9 @@ namespace SysFrame
 		{
 			try
 			{
-				if (m.Msg == 74)
+				if (m.Msg == WinSendMessage.WM_COPYDATA)
 				{
-					CopyDataStruct copyDataStruct = default(CopyDataStruct);
-					Type structType = copyDataStruct.GetType();
-					copyDataStruct = (CopyDataStruct)m.GetLParam(structType);
+					CopyDataStruct copyDataStruct = (CopyDataStruct)m.GetLParam(typeof(CopyDataStruct));
 					if (isLogin && Global.Plugins.SysLogonInfo.TraderID.Equals(copyDataStruct.str))
 					{
 						m.Result = (IntPtr)1;
@@ -1646,8 +1629,7 @@ namespace SysFrame
 			{
 				FormandPlugin formandPlugin = (FormandPlugin)(e.Result = e.Argument);
 				formandPlugin.plugin.SetProgressEvent(ShowProgress);
-				EventHandler value = SystemMessage;
-				formandPlugin.plugin.SetMessageEvent(value);
+				formandPlugin.plugin.SetMessageEvent(SystemMessage);
 				formandPlugin.plugin.SetLogoutEvent(LogOutUser);
 				formandPlugin.plugin.SetLockTree(SetTreeLock);
 				formandPlugin.plugin.SetAgencyLogoutEvent(SetAgencyLogOut);
@@ -1663,7 +1645,7 @@ namespace SysFrame
 
 		public event ReLoadHanlder ReLoad;
 
-		private void InvokeReloding()
+		private void InvokeReloading()
 		{
 			try
 			{
@@ -1684,7 +1666,7 @@ namespace SysFrame
 		{
 			try
 			{
-				ReLoadHanlder method = InvokeReloding;
+				ReLoadHanlder method = InvokeReloading;
 				if (method != null)
 				{
 					Thread.Sleep(100);
@@ -1699,8 +1681,7 @@ namespace SysFrame
 
 		private void ReLoading()
 		{
-			WaitCallback callBack = ThreadReloading;
-			ThreadPool.QueueUserWorkItem(callBack);
+			ThreadPool.QueueUserWorkItem(ThreadReloading);
 		}
 
 		private void LoginProgressWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
@@ -1710,14 +1691,12 @@ namespace SysFrame
 
 		private void LogOutUser()
 		{
-			WaitCallback callBack = LogOutThread;
-			ThreadPool.QueueUserWorkItem(callBack);
+			ThreadPool.QueueUserWorkItem(LogOutThread);
 		}
 
 		private void LogOutThread(object obj)
 		{
-			InvokerefreshPanel method = LogOutInvoke;
-			Invoke(method);
+			Invoke(new InvokerefreshPanel(LogOutInvoke));
 		}
 
 		private void LogOutInvoke()
@@ -1753,15 +1732,15 @@ namespace SysFrame
 				bool isDisplayLastIP = Tools.StrToBool((string)htConfig["IsDisplayLastIP"], true);
 				if (!plugin.Name.Equals("AgencyTrade") && sysLogonInfo.LastTime != null && sysLogonInfo.LastTime.Length > 0 && isDisplayLastIP)
 				{
-					Image image = (Image)Global.Plugins.SysResourceManager.GetObject("TradeImg_InfoPic");
-					Image image2 = (Image)Global.Plugins.SysResourceManager.GetObject("TradeImg_InfoClose");
-					if (image != null && image2 != null)
+					Image infoImage = (Image)Global.Plugins.SysResourceManager.GetObject("TradeImg_InfoPic");
+					Image closeImage = (Image)Global.Plugins.SysResourceManager.GetObject("TradeImg_InfoClose");
+					if (infoImage != null && closeImage != null)
 					{
-						System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(image);
-						System.Drawing.Bitmap bitmap2 = new System.Drawing.Bitmap(image2);
+						System.Drawing.Bitmap infoBitmap = new System.Drawing.Bitmap(infoImage);
+						System.Drawing.Bitmap closeBitmap = new System.Drawing.Bitmap(closeImage);
 						TaskbarNotifier taskbarNotifier = new TaskbarNotifier();
-						taskbarNotifier.SetBackgroundBitmap(bitmap, Color.FromArgb(0, 0, 255));
-						taskbarNotifier.SetCloseBitmap(bitmap2, Color.FromArgb(0, 0, 255), new Point(180, 0));
+						taskbarNotifier.SetBackgroundBitmap(infoBitmap, Color.FromArgb(0, 0, 255));
+						taskbarNotifier.SetCloseBitmap(closeBitmap, Color.FromArgb(0, 0, 255), new Point(180, 0));
 						taskbarNotifier.TitleRectangle = new Rectangle(25, 0, 85, 22);
 						taskbarNotifier.ContentRectangle = new Rectangle(30, 30, 150, 52);
 						taskbarNotifier.AutoHide = true;
@@ -1794,14 +1773,14 @@ namespace SysFrame
 			{
 				systemMenu = GetSystemMenu(base.Handle, bRevert: false);
                 Rectangle rc = default(Rectangle);
-				SystemParametersInfo(48, 0, ref rc, 0);
+				SystemParametersInfo(SPI_GETWORKAREA, 0, ref rc, 0);
 				if (rc.Top > 0 || rc.Left > 0)
 				{
 					MoveWindow(base.Handle.ToInt32(), rc.Left, rc.Top, base.Width, base.Height, 1);
 				}
 				if (systemMenu != IntPtr.Zero)
 				{
-					EnableMenuItem(systemMenu, 61536u, 0u);
+					EnableMenuItem(systemMenu, SC_CLOSE, MF_ENABLED);
 				}
 				_WindowState = FormWindowState.Maximized;
 			}
@@ -1814,7 +1793,7 @@ namespace SysFrame
 				systemMenu = GetSystemMenu(base.Handle, bRevert: false);
 				if (systemMenu != IntPtr.Zero)
 				{
-					EnableMenuItem(systemMenu, 61536u, 0u);
+					EnableMenuItem(systemMenu, SC_CLOSE, MF_ENABLED);
 				}
 			}
 			base.OnResize(e);
@@ -1834,10 +1813,10 @@ namespace SysFrame
 				{
 					foreach (TreeNode node in treeView.Nodes)
 					{
-						List<IPlugin> list2 = (List<IPlugin>)node.Tag;
-						if (list2 != null && list2.Count > 0 && list2[0].Name.CompareTo("AgencyTrade") == 0)
+						List<IPlugin> nodePlugins = (List<IPlugin>)node.Tag;
+						if (nodePlugins != null && nodePlugins.Count > 0 && nodePlugins[0].Name.CompareTo("AgencyTrade") == 0)
 						{
-							list2[0].CloseForm();
+							nodePlugins[0].CloseForm();
 							SetAgencyLogOut();
 							for (int i = 0; i < list.Count; i++)
 							{
@@ -1849,12 +1828,12 @@ namespace SysFrame
 				}
 				else
 				{
-					foreach (TreeNode node2 in treeView.Nodes)
+					foreach (TreeNode node in treeView.Nodes)
 					{
-						List<IPlugin> list3 = (List<IPlugin>)node2.Tag;
-						if (list3 != null && list3.Count > 0 && list3[0].Name.CompareTo("AgencyTrade") == 0)
+						List<IPlugin> nodePlugins = (List<IPlugin>)node.Tag;
+						if (nodePlugins != null && nodePlugins.Count > 0 && nodePlugins[0].Name.CompareTo("AgencyTrade") == 0)
 						{
-							treeView.SelectedNode = node2;
+							treeView.SelectedNode = node;
 							treeView.Focus();
 							break;
 						}
@@ -1863,12 +1842,12 @@ namespace SysFrame
 			}
 			else if (MessageBox.Show("程序已锁定，如继续操作电话下单，请重新登录！", "电话下单", MessageBoxButtons.OK, MessageBoxIcon.Asterisk) == DialogResult.OK)
 			{
-				foreach (TreeNode node3 in treeView.Nodes)
+				foreach (TreeNode node in treeView.Nodes)
 				{
-					List<IPlugin> list4 = (List<IPlugin>)node3.Tag;
-					if (list4 != null && list4.Count > 0 && list4[0].Name.CompareTo("AgencyTrade") == 0)
+					List<IPlugin> nodePlugins = (List<IPlugin>)node.Tag;
+					if (nodePlugins != null && nodePlugins.Count > 0 && nodePlugins[0].Name.CompareTo("AgencyTrade") == 0)
 					{
-						list4[0].CloseForm();
+						nodePlugins[0].CloseForm();
 						SetAgencyLogOut();
 						for (int j = 0; j < list.Count; j++)
 						{
@@ -1883,10 +1862,9 @@ namespace SysFrame
 
 		private void OPenToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			EventArgs args = new EventArgs();
 			if (timerMessage.Enabled)
 			{
-				SystemMessage(this, args);
+				SystemMessage(this, EventArgs.Empty);
 				return;
 			}
 			if (base.WindowState == FormWindowState.Minimized)
@@ -1908,8 +1886,7 @@ namespace SysFrame
 
 		private void notifyIconSysFrame_MouseDoubleClick(object sender, MouseEventArgs e)
 		{
-			EventArgs args = new EventArgs();
-			OPenToolStripMenuItem_Click(this, args);
+			OPenToolStripMenuItem_Click(this, EventArgs.Empty);
 		}
 
 		private void btnExchange_Click(object sender, EventArgs e)
@@ -1941,9 +1918,9 @@ namespace SysFrame
 				{
 					Logger.wirte(MsgType.ERROR, "启动做市商系统异常：" + ex.Message);
 				}
-				catch (Exception ex2)
+				catch (Exception ex)
 				{
-					Logger.wirte(MsgType.ERROR, "启动做市商系统异常：" + ex2.Message);
+					Logger.wirte(MsgType.ERROR, "启动做市商系统异常：" + ex.Message);
 				}
 			}
 			else
@@ -1956,12 +1933,12 @@ namespace SysFrame
 				process.StartInfo.RedirectStandardOutput = true;
 				process.StartInfo.RedirectStandardError = true;
 				process.StartInfo.WorkingDirectory = parentDirectory;
-				string encryptedId2 = EncryptDESString.EncryptDES(Global.Plugins.SysLogonInfo.TraderID, "<ID_KEY>");
-				string encryptedPassword2 = EncryptDESString.EncryptDES(Global.Plugins.SysLogonInfo.Password, "<PW_KEY>");
-				bool unifyUserName2 = Tools.StrToBool((string)htConfig["UnifyUserName"], false);
-				if (unifyUserName2)
+				string encryptedId = EncryptDESString.EncryptDES(Global.Plugins.SysLogonInfo.TraderID, "<ID_KEY>");
+				string encryptedPassword = EncryptDESString.EncryptDES(Global.Plugins.SysLogonInfo.Password, "<PW_KEY>");
+				bool unifyUserName = Tools.StrToBool((string)htConfig["UnifyUserName"], false);
+				if (unifyUserName)
 				{
-					process.StartInfo.Arguments = encryptedId2 + " " + encryptedPassword2;
+					process.StartInfo.Arguments = encryptedId + " " + encryptedPassword;
 				}
 				else
 				{
@@ -2114,9 +2091,7 @@ namespace SysFrame
 			notifyIconSysFrame.Text = "notifyIcon1";
 			notifyIconSysFrame.Visible = true;
 			notifyIconSysFrame.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(notifyIconSysFrame_MouseDoubleClick);
-			System.Windows.Forms.ToolStripItemCollection items = notifyIconSysFrameMenuStrip.Items;
-			System.Windows.Forms.ToolStripItem[] value = new System.Windows.Forms.ToolStripItem[3] { OPenToolStripMenuItem, toolStripSeparator1, ExitToolStripMenuItem };
-			items.AddRange(value);
+			notifyIconSysFrameMenuStrip.Items.AddRange(new System.Windows.Forms.ToolStripItem[] { OPenToolStripMenuItem, toolStripSeparator1, ExitToolStripMenuItem });
 			notifyIconSysFrameMenuStrip.Name = "notifyIconSysFrameMenuStrip";
 			notifyIconSysFrameMenuStrip.Size = new System.Drawing.Size(95, 54);
 			OPenToolStripMenuItem.Name = "OPenToolStripMenuItem";
