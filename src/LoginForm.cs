@@ -216,7 +216,7 @@ namespace SysFrame
 
         #region 包含的插件引用
 
-        private bool fristRun = false;
+        private bool firstRun = false;
 
         private string[] Args;
         private bool isUpdata = false;
@@ -245,7 +245,7 @@ namespace SysFrame
         #region 构造函数
         public LoginForm(string[] args)
         {
-            fristRun = true;
+            firstRun = true;
             this.Args = args;
 
 
@@ -268,7 +268,7 @@ namespace SysFrame
             InitializeComponent();
 
             #region initPlugins from Sserver
-            InitEnvrionment();
+            InitEnvironment();
             BindEnvironment();
             #endregion
             updatePic();
@@ -627,7 +627,7 @@ namespace SysFrame
             updatePic();
         }
 
-        private void getDfaultPlugin()
+        private void getDefaultPlugin()
         {
             try
             {
@@ -698,7 +698,7 @@ namespace SysFrame
 
                 SetControlText(bpasswordflag);
 
-                getDfaultPlugin();
+                getDefaultPlugin();
                 CalculationLocation();
                 _IsFirstLoad = false;
 
@@ -710,9 +710,9 @@ namespace SysFrame
 
                 if(this.UserName != "" && this.PassWord != "")
                 {
-                    var istrue = WinSendMessage.SendMessageByProcessName("NewSysFrame", this.UserName, this.Handle);
+                    bool loggedOnElsewhere = WinSendMessage.SendMessageByProcessName("NewSysFrame", this.UserName, this.Handle);
 
-                    if (istrue)
+                    if (loggedOnElsewhere)
                         Process.GetCurrentProcess().Kill();
                     else
                         this.Connect(null);
@@ -757,7 +757,7 @@ namespace SysFrame
             }
         }
 
-        private void InitEnvrionment()
+        private void InitEnvironment()
         {
             try
             {
@@ -839,8 +839,8 @@ namespace SysFrame
                     }
                     else
                     {
-                        bool isTrue = WinSendMessage.SendMessageByProcessName("NewSysFrame", username.Text.Trim(), this.Handle);
-                        if (isTrue)
+                        bool loggedOnElsewhere = WinSendMessage.SendMessageByProcessName("NewSysFrame", username.Text.Trim(), this.Handle);
+                        if (loggedOnElsewhere)
                         {
                             MessageBox.Show("您已登录" + username.Text.Trim() + ";不能重复登录.", "提示", MessageBoxButtons.OK, MessageBoxIcon.Error);
                         }
@@ -852,10 +852,10 @@ namespace SysFrame
                                 File.Delete(messageXmlfileName);
                             Logger.wirte(MsgType.Normal, "启动登录线程");
 
-                            if (fristSelectIndex != this.listBoxServerSpeed.SelectedIndex && this.listBoxServerSpeed.SelectedIndex != -1)
+                            if (firstSelectIndex != this.listBoxServerSpeed.SelectedIndex && this.listBoxServerSpeed.SelectedIndex != -1)
                             {
                                 setServerInfo();
-                                fristSelectIndex = this.listBoxServerSpeed.SelectedIndex;
+                                firstSelectIndex = this.listBoxServerSpeed.SelectedIndex;
                             }
 
                             EnableControls(false, "null");
@@ -923,7 +923,7 @@ namespace SysFrame
                 Image bgImg = Global.Plugins.SysResourceManager.GetObject(bgStyle) as Image;
                 if (bgImg != null)
                 {
-                    Bitmap bitmap = new Bitmap((Bitmap)bgImg);
+                    Bitmap bitmap = new Bitmap(bgImg);
                     BitmapRegion.CreateControlRegion(this, bitmap);
                 }
 
@@ -1016,7 +1016,7 @@ namespace SysFrame
 
         private BooleanCallback enableControls;
 
-        private void HandleCreated()
+        private void WaitForHandle()
         {
             while (!this.IsHandleCreated)
             {
@@ -1122,7 +1122,7 @@ namespace SysFrame
                     }
                 }
                 updatePic();
-                HandleCreated();
+                WaitForHandle();
                 BooleanCallback cb = enableControls;
                 Invoke(cb, new object[] { true, message });
                 Invoke(new MethodInvoker(() => DialogResult = DialogResult.None));
@@ -1265,7 +1265,7 @@ namespace SysFrame
             Invoke(new MethodInvoker(() => DialogResult = DialogResult.OK));
 
 
-            if (fristRun && this.Args != null)
+            if (firstRun && this.Args != null)
             {
                 DisPlayFrameCallBack cb2 = new DisPlayFrameCallBack(ShowFrame);
                 this.Invoke(cb2);
@@ -1299,7 +1299,7 @@ namespace SysFrame
                 }
                 Invoke(new MethodInvoker(() => MessageBox.Show(message, "无法连接", MessageBoxButtons.OK, MessageBoxIcon.Error)));
                 updatePic();
-                HandleCreated();
+                WaitForHandle();
                 BooleanCallback cb = enableControls;
                 Invoke(cb, new object[] { true, message });
                 Invoke(new MethodInvoker(() => DialogResult = DialogResult.None));
@@ -1451,7 +1451,7 @@ namespace SysFrame
         #region 记忆窗口属性 密码输入框属性
         private string userNameFile = "user.memory";
         private string agencyUserNameFile = "agencyUser.memory";
-        private string t_name = String.Empty;
+        private string rememberedName = String.Empty;
         private void userProtect_CheckedChanged(object sender, System.EventArgs e)
         {
             try
@@ -1483,7 +1483,7 @@ namespace SysFrame
                 }
                 else
                 {
-                    recordUsername(t_name);
+                    recordUsername(rememberedName);
                 }
             }
             catch (Exception ex)
@@ -1557,7 +1557,7 @@ namespace SysFrame
                     {
                         username.Text = "";
                     }
-                    t_name = username.Text.Trim();
+                    rememberedName = username.Text.Trim();
                     br.Close();
                     fs.Close();
                     userProtect.Checked = protect;
@@ -1582,7 +1582,7 @@ namespace SysFrame
                     {
                         username.Text = "";
                     }
-                    t_name = username.Text.Trim();
+                    rememberedName = username.Text.Trim();
                     br.Close();
                     fs.Close();
                     userProtect.Checked = protect;
@@ -1602,12 +1602,12 @@ namespace SysFrame
         /// <returns>加密后的字符串</returns>
         public string encode(string str)
         {
-            String code2 = "";
+            String coded = "";
             try
             {
                 for (int i = 0; i < str.Length; i++)
                 {
-                    code2 = code2 + (char)(str[i] + 12 - i * 2);
+                    coded = coded + (char)(str[i] + 12 - i * 2);
                 }
             }
             catch (Exception ex)
@@ -1615,7 +1615,7 @@ namespace SysFrame
                 MessageBox.Show(ex.Message, "系统错误", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 Logger.wirte(MsgType.Error, ex.Message);
             }
-            return code2;
+            return coded;
         }
 
         /// <summary>
@@ -1625,12 +1625,12 @@ namespace SysFrame
         /// <returns>解密的字符</returns>
         public string decode(string str)
         {
-            String code2 = "";
+            String decoded = "";
             try
             {
                 for (int i = 0; i < str.Length; i++)
                 {
-                    code2 = code2 + (char)(str[i] - 12 + i * 2);
+                    decoded = decoded + (char)(str[i] - 12 + i * 2);
                 }
             }
             catch (Exception ex)
@@ -1638,7 +1638,7 @@ namespace SysFrame
                 MessageBox.Show(ex.Message, "系统错误", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 Logger.wirte(MsgType.Error, ex.Message);
             }
-            return code2;
+            return decoded;
         }
         #endregion
 
@@ -1749,10 +1749,8 @@ namespace SysFrame
             {
                 switch (m.Msg)
                 {
-                    case (int)WinSendMessage.WM_COPYDATA:
-                        CopyDataStruct cds = new CopyDataStruct();
-                        System.Type t = cds.GetType();
-                        cds = (CopyDataStruct)m.GetLParam(t);
+                    case WinSendMessage.WM_COPYDATA:
+                        CopyDataStruct cds = (CopyDataStruct)m.GetLParam(typeof(CopyDataStruct));
                         if (cds.str == "false")
                         {
                         }
@@ -1789,7 +1787,7 @@ namespace SysFrame
 
         bool isRunServerLoad = true;
 
-        private int fristSelectIndex;
+        private int firstSelectIndex;
 
         private string xmlStrHead = "Root/SimulateEnviroment/ConfigInfo";
 
@@ -1819,7 +1817,7 @@ namespace SysFrame
                         if (myIpAddress == myPlugin.IpAddress && myPort == myPlugin.Port)
                         {
                             this.listBoxServerSpeed.SelectedIndex = i;
-                            fristSelectIndex = i;
+                            firstSelectIndex = i;
                             return;
                         }
                     }
@@ -1838,7 +1836,7 @@ namespace SysFrame
                         if (myIpAddress == myPlugin.IpAddress && myPort == myPlugin.Port)
                         {
                             this.listBoxServerSpeed.SelectedIndex = i;
-                            fristSelectIndex = i;
+                            firstSelectIndex = i;
                             return;
                         }
                     }
@@ -1942,8 +1940,7 @@ namespace SysFrame
                     strSpeed = strSpeed + " ";
                 }
                 textStr += strSpeed;
-                string strLine = "测速中";
-                textStr += strLine;
+                textStr += "测速中";
                 this.listBoxServerSpeed.Items.Add(textStr);
             }
             setServerInfoAfterIndex();
@@ -1986,8 +1983,7 @@ namespace SysFrame
                 textStr += serverName;
                 String myIpAddress = xmlDt.Rows[i]["IPAddress"].ToString();
                 int myPort = Tools.StrToInt(xmlDt.Rows[i]["Port"].ToString());
-                int speed = -1;
-                speed = TextConnServer(myIpAddress, myPort);
+                int speed = TestConnServer(myIpAddress, myPort);
                 if (speed == -1)
                 {
                     textStr += "N/A     ";
@@ -2006,33 +2002,27 @@ namespace SysFrame
 
                 if (speed >= 0 && speed <= 50)
                 {
-                    string strLine = "快";
-                    textStr += strLine;
+                    textStr += "快";
                 }
                 else if (speed > 50 && speed <= 200)
                 {
-                    string strLine = "较快";
-                    textStr += strLine;
+                    textStr += "较快";
                 }
                 else if (speed > 200 && speed <= 500)
                 {
-                    string strLine = "较慢";
-                    textStr += strLine;
+                    textStr += "较慢";
                 }
                 else if (speed > 500 && speed <= 2000)
                 {
-                    string strLine = "慢";
-                    textStr += strLine;
+                    textStr += "慢";
                 }
                 else if (speed > 2000)
                 {
-                    string strLine = "非常慢";
-                    textStr += strLine;
+                    textStr += "非常慢";
                 }
                 else
                 {
-                    string strLine = "无法连接";
-                    textStr += strLine;
+                    textStr += "无法连接";
                 }
 
                 //更新速度
@@ -2042,7 +2032,7 @@ namespace SysFrame
                     {
 
                         repaceListBoxLineCallBack cb = new repaceListBoxLineCallBack(UpdateListBoxLine);
-                        HandleCreated();
+                        WaitForHandle();
                         Invoke(cb, new object[] { textStr, i });
                     }
                     catch (Exception ex)
@@ -2056,11 +2046,11 @@ namespace SysFrame
         }
         private delegate void repaceListBoxLineCallBack(string lineStr, int indexId);
 
-        private void UpdateListBoxLine(string lineSrr, int indexId)
+        private void UpdateListBoxLine(string lineStr, int indexId)
         {
             if (!this.listBoxServerSpeed.IsDisposed && indexId < this.listBoxServerSpeed.Items.Count)
             {
-                this.listBoxServerSpeed.Items[indexId] = lineSrr;
+                this.listBoxServerSpeed.Items[indexId] = lineStr;
             }
         }
 
@@ -2068,7 +2058,7 @@ namespace SysFrame
         Socket socket;
         IPEndPoint hostEP;
 
-        private int TextConnServer(string myIpAddress, int myPort)
+        private int TestConnServer(string myIpAddress, int myPort)
         {
             try
             {
@@ -2196,7 +2186,7 @@ namespace SysFrame
             {
                 xmlEle.SelectSingleNode("CurNetcomServer").InnerText = k.ToString();
             }
-            if (this.listBoxServerSpeed.Items[this.listBoxServerSpeed.SelectedIndex].ToString().IndexOf(UnicomStr) != this.listBoxServerSpeed.Items[fristSelectIndex].ToString().IndexOf(UnicomStr))
+            if (this.listBoxServerSpeed.Items[this.listBoxServerSpeed.SelectedIndex].ToString().IndexOf(UnicomStr) != this.listBoxServerSpeed.Items[firstSelectIndex].ToString().IndexOf(UnicomStr))
             {
                 WaitCallback callBack = new WaitCallback(InitialPlugin);
                 ThreadPool.QueueUserWorkItem(callBack, null);
