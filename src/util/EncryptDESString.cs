@@ -7,7 +7,7 @@ namespace SysFrame.util
 {
     public static class EncryptDESString
     {
-        static byte[] Keys = { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
+        static byte[] IV = { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
         /// <summary>
         /// DES加密字符串
         /// </summary>
@@ -19,7 +19,7 @@ namespace SysFrame.util
             try
             {
                 Byte[] rgbKey = Encoding.UTF8.GetBytes(encryptKey.Substring(0, 8));
-                Byte[] rgbIV = Keys;
+                Byte[] rgbIV = IV;
                 Byte[] inputByteArray = Encoding.UTF8.GetBytes(encryptString);
                 DESCryptoServiceProvider dCSP = new DESCryptoServiceProvider();
                 MemoryStream mStream = new MemoryStream();
@@ -44,7 +44,7 @@ namespace SysFrame.util
             try
             {
                 Byte[] rgbKey = System.Text.Encoding.UTF8.GetBytes(decryptKey.Substring(0, 8));
-                Byte[] rgbIV = Keys;
+                Byte[] rgbIV = IV;
                 Byte[] inputByteArray = Convert.FromBase64String(decryptString);
                 DESCryptoServiceProvider DCSP = new DESCryptoServiceProvider();
                 MemoryStream mStream = new MemoryStream();

@@ -125,10 +125,10 @@ namespace SysFrame.util
 								NDSelectImageIco = xmlNode.Attributes["SelectImageIco"].Value;
 							}
 						}
-                        string NDTooTip = xmlNode.Attributes != null && xmlNode.Attributes["ToolTip"] != null ? xmlNode.Attributes["ToolTip"].Value : xmlNode.Name;
+                        string NDToolTip = xmlNode.Attributes != null && xmlNode.Attributes["ToolTip"] != null ? xmlNode.Attributes["ToolTip"].Value : xmlNode.Name;
 						TreeNode newNode = new TreeNode();
 						newNode.Name = itemLabel;
-						newNode.ToolTipText = NDTooTip;
+						newNode.ToolTipText = NDToolTip;
                         newNode.Text = NDText;
 						newNode.ImageIndex = CreateDeptImageList(this.TreeviewIL, NDImageIco);
 						newNode.SelectedImageIndex = CreateDeptImageList(this.TreeviewIL, NDSelectImageIco);
